@@ -1492,6 +1492,7 @@ namespace Face_Photo
                     FileMode.OpenOrCreate, file);
                 StreamReader sr = new StreamReader(fileStream);
                 string strValue = sr.ReadToEnd();
+                fileStream.Dispose();
                 if( strValue.Length > 3)
                 {
                     (Application.Current as App).App_LoginState = Convert.ToBoolean(strValue);

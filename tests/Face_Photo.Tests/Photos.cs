@@ -1,0 +1,33 @@
+using System.IO;
+using SkiaSharp;
+
+namespace Face_Photo.Tests
+{
+    /// <summary>
+    /// A small JPEG photo made for the tests: a red disc (the face) on a blue ground.
+    /// </summary>
+    internal static class Photos
+    {
+        public static string Write()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "face-" + Path.GetRandomFileName() + ".jpg");
+            using (SKBitmap bitmap = new SKBitmap(120, 100))
+            {
+                using (SKCanvas canvas = new SKCanvas(bitmap))
+                {
+                    canvas.Clear(new SKColor(30, 60, 200));
+                    using (SKPaint paint = new SKPaint())
+                    {
+                        paint.Color = new SKColor(220, 40, 40);
+                        canvas.DrawCircle(60, 50, 30, paint);
+                    }
+                }
+                using (SKData data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 95))
+                {
+                    File.WriteAllBytes(path, data.ToArray());
+                }
+            }
+            return path;
+        }
+    }
+}
