@@ -4,7 +4,8 @@ using SkiaSharp;
 namespace Face_Photo.Tests
 {
     /// <summary>
-    /// A small JPEG photo made for the tests: a red disc (the face) on a blue ground.
+    /// A small JPEG photo made for the tests: a red disc (the face) on a blue ground, with a green
+    /// band along the top.
     /// </summary>
     internal static class Photos
     {
@@ -20,6 +21,8 @@ namespace Face_Photo.Tests
                     {
                         paint.Color = new SKColor(220, 40, 40);
                         canvas.DrawCircle(60, 50, 30, paint);
+                        paint.Color = new SKColor(20, 200, 40);
+                        canvas.DrawRect(0, 0, 120, 10, paint);
                     }
                 }
                 using (SKData data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 95))

@@ -127,6 +127,51 @@ namespace Face_Photo.Tests
             Until(delegate { return App.App_CustomEx.Count > 0 && Get<bool>("_bIsStopDownloadThumbnail"); });
         }
 
+        /// <summary>
+        /// From the start to a confirmed outline on step 3: a template, the photo, an outline of
+        /// the given points around the photo's disc, and OK.
+        /// </summary>
+        public void PrepareFace(int points = 8)
+        {
+            ChooseTemplate(0);
+            PassLicenceCheckForTest();
+            SilverlightHost.Click(Page.BtnNextStep);
+            SilverlightHost.NameNextFile(Photos.Write());
+            SilverlightHost.Click(Page.SelectPhoto);
+            SilverlightHost.Click(Page.BtnNextStep);
+            Until(delegate { return Page.PhotoImage.ActualWidth > 0; });
+            DrawOutline(points);
+            Assert.True(SilverlightHost.Click(Page.AddPoint));
+        }
+
+        /// <summary>
+        /// Presses on the photo and moves around its disc; ten moves a point, as the page keeps
+        /// every tenth.
+        /// </summary>
+        public void DrawOutline(int points)
+        {
+            SilverlightHost.MouseDown(Page.PhotoImage, new Point(60, 10));
+            for (int k = 0; k < points; k++)
+            {
+                double angle = 2 * Math.PI * k / points;
+                Point point = new Point(60 + 36 * Math.Sin(angle), 50 - 36 * Math.Cos(angle));
+                for (int move = 0; move < 10; move++)
+                {
+                    SilverlightHost.MouseMove(Page.PhotoImage, point);
+                }
+            }
+            SilverlightHost.MouseUp(Page.PhotoImage, new Point(60, 14));
+        }
+
+        /// <summary>
+        /// Alpha, red, green and blue of a pixel of a bitmap.
+        /// </summary>
+        public static int[] Argb(System.Windows.Media.Imaging.WriteableBitmap bitmap, int x, int y)
+        {
+            int pixel = bitmap.Pixels[y * bitmap.PixelWidth + x];
+            return new int[] { (pixel >> 24) & 0xFF, (pixel >> 16) & 0xFF, (pixel >> 8) & 0xFF, pixel & 0xFF };
+        }
+
         public void Dispose()
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
