@@ -139,7 +139,7 @@ namespace Face_Photo.Tests
             SilverlightHost.NameNextFile(Photos.Write());
             SilverlightHost.Click(Page.SelectPhoto);
             SilverlightHost.Click(Page.BtnNextStep);
-            Until(delegate { return Page.PhotoImage.ActualWidth > 0; });
+            Until(delegate { return Page.PhotoImage.ActualWidth > 0 && Page.PhotoImage2.ActualWidth > 0; });
             DrawOutline(points);
             Assert.True(SilverlightHost.Click(Page.AddPoint));
         }
