@@ -93,13 +93,7 @@ namespace Face_Photo.Tests
         {
             using (Session session = Session.Start())
             {
-                session.ChooseTemplate(0);
-                session.PassLicenceCheckForTest();
-                SilverlightHost.Click(session.Page.BtnNextStep);
-                SilverlightHost.NameNextFile(Photos.Write());
-                SilverlightHost.Click(session.Page.SelectPhoto);
-                SilverlightHost.Click(session.Page.BtnNextStep);
-                session.Until(delegate { return session.Page.PhotoImage.ActualWidth > 0; });
+                session.ReachStepThree();
                 session.DrawOutline(1);
                 Assert.True(SilverlightHost.Click(session.Page.AddPoint));
                 Assert.Null(session.Page.PhotoImage.Clip);

@@ -133,6 +133,16 @@ namespace Face_Photo.Tests
         /// </summary>
         public void PrepareFace(int points = 8)
         {
+            ReachStepThree();
+            DrawOutline(points);
+            Assert.True(SilverlightHost.Click(Page.AddPoint));
+        }
+
+        /// <summary>
+        /// A template, the photo, and step 3 laid out with the preview running.
+        /// </summary>
+        public void ReachStepThree()
+        {
             ChooseTemplate(0);
             PassLicenceCheckForTest();
             SilverlightHost.Click(Page.BtnNextStep);
@@ -140,8 +150,6 @@ namespace Face_Photo.Tests
             SilverlightHost.Click(Page.SelectPhoto);
             SilverlightHost.Click(Page.BtnNextStep);
             Until(delegate { return Page.PhotoImage.ActualWidth > 0 && Page.PhotoImage2.ActualWidth > 0; });
-            DrawOutline(points);
-            Assert.True(SilverlightHost.Click(Page.AddPoint));
         }
 
         /// <summary>

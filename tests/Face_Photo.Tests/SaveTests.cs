@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using SkiaSharp;
+using Xunit;
+
+namespace Face_Photo.Tests
+{
+    /// <summary>
+    /// Jobs 12 to 14: the Adjust window, saving the animated GIF and uploading it.
+    /// </summary>
+    public class SaveTests
+    {
+        private const string LoggedIn = "UserName:alice;Password:secret;";
+
+        /// <summary>
+        /// Waits for the full preview cache, clicks Save and answers the output settings.
+        /// </summary>
+        private static FunctionSetWindow OpenSettings(Session session)
+        {
+            session.Until(delegate { return session.Page.BtnPrevStep.Visibility == Visibility.Visible; });
+            SilverlightHost.Click(session.Page.Savebtn);
+            return SilverlightHost.Windows.OfType<FunctionSetWindow>().Single();
+        }
+
+        private static SKBitmap Frame(SKCodec codec, int index)
+        {
+            SKBitmap bitmap = new SKBitmap(new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Bgra8888, SKAlphaType.Unpremul));
+            codec.GetPixels(bitmap.Info, bitmap.GetPixels(), new SKCodecOptions(index));
+            return bitmap;
+        }
+
+        [Fact]
+        public void SaveWritesAnAnimatedGifWithTheFaceAndTheWatermark()
+        {
+            using (Session session = Session.Start())
+            {
+                session.PrepareFace();
+                FunctionSetWindow settings = OpenSettings(session);
+                Assert.Equal("96", settings.textBox2.Text);
+                Assert.Equal("96", settings.textBox3.Text);
+                string file = Path.Combine(session.Data, "out.gif");
+                SilverlightHost.NameNextFile(file);
+                SilverlightHost.Click(settings.OKButton);
+
+                using (SKCodec codec = SKCodec.Create(file))
+                {
+                    Assert.Equal(SKEncodedImageFormat.Gif, codec.EncodedFormat);
+                    Assert.Equal(3, codec.FrameCount);
+                    Assert.Equal(96, codec.Info.Width);
+                    Assert.Equal(-1, codec.RepetitionCount);
+                    Assert.Equal(100, codec.FrameInfo[1].Duration);
+                    using (SKBitmap frame = Frame(codec, 0))
+                    {
+                        SKColor face = frame.GetPixel(48, 44);
+                        Assert.True(face.Alpha == 255 && face.Red > 150 && face.Blue < 100);
+                        Assert.Equal(new SKColor(0xEE, 0xEE, 0xEE), frame.GetPixel(95, 95));
+                    }
+                }
+                Assert.Empty(SilverlightHost.Windows.OfType<UploadImageWindow>());
+            }
+        }
+
+        [Fact]
+        public void SaveWhileLoggedInScalesToTheCustomSizeWithoutWatermark()
+        {
+            using (Session session = Session.Start(3, "True", LoggedIn))
+            {
+                session.PrepareFace();
+                FunctionSetWindow settings = OpenSettings(session);
+                SilverlightHost.Click(settings.checkBox1);
+                settings.textBox2.Text = "48";
+                Assert.Equal("48", settings.textBox3.Text);
+                string file = Path.Combine(session.Data, "small.gif");
+                SilverlightHost.NameNextFile(file);
+                SilverlightHost.Click(settings.OKButton);
+                using (SKCodec codec = SKCodec.Create(file))
+                {
+                    Assert.Equal(48, codec.Info.Width);
+                    Assert.Equal(48, codec.Info.Height);
+                    using (SKBitmap frame = Frame(codec, 0))
+                    {
+                        Assert.NotEqual(new SKColor(0xEE, 0xEE, 0xEE), frame.GetPixel(47, 47));
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void CancelInEitherDialogWritesNothing()
+        {
+            using (Session session = Session.Start())
+            {
+                session.PrepareFace();
+                FunctionSetWindow settings = OpenSettings(session);
+                SilverlightHost.Click(settings.checkBox2);
+                SilverlightHost.Click(settings.CancelButton);
+                settings = OpenSettings(session);
+                SilverlightHost.Click(settings.checkBox2);
+                SilverlightHost.Click(settings.OKButton);
+                Assert.Empty(SilverlightHost.Windows.OfType<FunctionSetWindow>());
+                Assert.Empty(SilverlightHost.Windows.OfType<UploadImageWindow>());
+                Assert.Empty(Directory.GetFiles(session.Data));
+            }
+        }
+
+        [Fact]
+        public void UploadSendsTheGifToTheUsersGallery()
+        {
+            using (Session session = Session.Start(3, "True", LoggedIn))
+            {
+                session.PrepareFace();
+                FunctionSetWindow settings = OpenSettings(session);
+                SilverlightHost.Click(settings.checkBox2);
+                SilverlightHost.NameNextFile(Path.Combine(session.Data, "up.gif"));
+                SilverlightHost.Click(settings.OKButton);
+                UploadImageWindow upload = SilverlightHost.Windows.OfType<UploadImageWindow>().Single();
+                session.Until(delegate { return upload.button1.IsEnabled; });
+                Assert.Equal(upload.progressBar1.Maximum, upload.progressBar1.Value);
+                string url = "http://www.gallery-host.example/social-galleries/index.php/alice";
+                Assert.Equal(url, upload.textBox1.Text);
+                string[] stored = Directory.GetFiles(Path.Combine(session.Data, "galleries", "alice"));
+                Assert.Single(stored);
+                Assert.EndsWith(".gif", stored[0]);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(session.Data, "up.gif")), File.ReadAllBytes(stored[0]));
+                SilverlightHost.Click(upload.button1);
+                Assert.Equal(new string[] { url }, SilverlightHost.Navigations);
+                Assert.DoesNotContain(upload, SilverlightHost.Windows);
+            }
+        }
+
+        [Fact]
+        public void AdjustWindowChangesTheCompositeAndLeadsToTheSave()
+        {
+            using (Session session = Session.Start())
+            {
+                session.PrepareFace();
+                session.Until(delegate { return session.Page.BtnPrevStep.Visibility == Visibility.Visible; });
+                SilverlightHost.Click(session.Page.btnAdjust);
+                Adjust adjust = SilverlightHost.Windows.OfType<Adjust>().Single();
+                session.Until(delegate { return adjust.getFinalBitmap() != null; });
+                int[] before = Session.Argb(adjust.getFinalBitmap(), 48, 44);
+                adjust.SliderRGB.Value = -255;
+                SilverlightHost.MouseUp(adjust.SliderRGB, new Point(0, 0));
+                int[] grey = Session.Argb(adjust.getFinalBitmap(), 48, 44);
+                Assert.Equal(grey[1], grey[2]);
+                Assert.NotEqual(before, grey);
+                SilverlightHost.Click(adjust.PlusBrightness);
+                SilverlightHost.Click(adjust.button2);
+                Assert.Equal(0, adjust.SliderRGB.Value);
+
+                SilverlightHost.Click(adjust.Result);
+                Assert.Same(adjust.getFinalBitmap(), session.Page.PhotoImage2.Source);
+                FunctionSetWindow settings = SilverlightHost.Windows.OfType<FunctionSetWindow>().Single();
+                string file = Path.Combine(session.Data, "adjusted.gif");
+                SilverlightHost.NameNextFile(file);
+                SilverlightHost.Click(settings.OKButton);
+                Assert.True(File.Exists(file));
+            }
+        }
+
+        [Fact]
+        public void HexColorReadsSixAndEightDigits()
+        {
+            using (Session session = Session.Start())
+            {
+                MethodInfo hex = typeof(MainPage).GetMethod("HexColor", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.Equal(Color.FromArgb(0, 255, 255, 255), hex.Invoke(session.Page, new object[] { "FFFFFF" }));
+                Assert.Equal(Color.FromArgb(0x80, 0x10, 0x20, 0x30), hex.Invoke(session.Page, new object[] { "#80102030" }));
+            }
+        }
+    }
+}
