@@ -53,7 +53,6 @@ namespace System.Windows.Controls
         }
 
         public UIElementCollection Children { get; private set; }
-        public Brush Background { get; set; }
 
         internal override IEnumerable<UIElement> VisualChildren()
         {
@@ -73,11 +72,6 @@ namespace System.Windows.Controls
 
     public class Grid : Panel
     {
-        public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", 0);
-        public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", 0);
-        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", 1);
-        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", 1);
-
         public Grid()
         {
             RowDefinitions = new List<RowDefinition>();
@@ -94,15 +88,8 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", 0.0);
     }
 
-    public enum Orientation
-    {
-        Vertical,
-        Horizontal
-    }
-
     public class StackPanel : Panel
     {
-        public Orientation Orientation { get; set; }
     }
 
     public class Border : FrameworkElement
@@ -140,7 +127,6 @@ namespace System.Windows.Controls
         }
 
         public bool IsEnabled { get; set; }
-        public Brush Background { get; set; }
     }
 
     public class ContentControl : Control
@@ -190,7 +176,7 @@ namespace System.Windows.Controls
         {
             if (Click != null)
             {
-                Click(this, new RoutedEventArgs { OriginalSource = this });
+                Click(this, new RoutedEventArgs());
             }
         }
     }
@@ -299,12 +285,10 @@ namespace System.Windows.Controls
                 _text = value ?? "";
                 if (old != _text && TextChanged != null)
                 {
-                    TextChanged(this, new TextChangedEventArgs { OriginalSource = this });
+                    TextChanged(this, new TextChangedEventArgs());
                 }
             }
         }
-
-        public bool IsReadOnly { get; set; }
 
         public event TextChangedEventHandler TextChanged;
     }
@@ -474,9 +458,6 @@ namespace System.Windows.Shapes
 {
     public class Shape : FrameworkElement
     {
-        public System.Windows.Media.Brush Fill { get; set; }
-        public System.Windows.Media.Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; }
     }
 
     public class Rectangle : Shape

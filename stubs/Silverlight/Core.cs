@@ -60,16 +60,6 @@ namespace System.Windows
         {
             get { return Y; }
         }
-
-        public double Right
-        {
-            get { return X + Width; }
-        }
-
-        public double Bottom
-        {
-            get { return Y + Height; }
-        }
     }
 
     public struct Thickness
@@ -100,22 +90,6 @@ namespace System.Windows
     {
         Visible,
         Collapsed
-    }
-
-    public enum HorizontalAlignment
-    {
-        Left,
-        Center,
-        Right,
-        Stretch
-    }
-
-    public enum VerticalAlignment
-    {
-        Top,
-        Center,
-        Bottom,
-        Stretch
     }
 
     /// <summary>
@@ -175,18 +149,15 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public class ExceptionRoutedEventArgs : RoutedEventArgs
     {
-        public Exception ErrorException { get; internal set; }
     }
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
         public Size NewSize { get; internal set; }
-        public Size PreviousSize { get; internal set; }
     }
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
@@ -227,7 +198,6 @@ namespace System.Windows
         public UIElement()
         {
             Opacity = 1.0;
-            IsHitTestVisible = true;
         }
 
         public Visibility Visibility
@@ -241,7 +211,6 @@ namespace System.Windows
         public Transform RenderTransform { get; set; }
         public Point RenderTransformOrigin { get; set; }
         public Effect Effect { get; set; }
-        public bool IsHitTestVisible { get; set; }
 
         public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
@@ -310,10 +279,6 @@ namespace System.Windows
         public double Width { get; set; }
         public double Height { get; set; }
         public Thickness Margin { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; }
-        public VerticalAlignment VerticalAlignment { get; set; }
-        public string Name { get; set; }
-        public object Tag { get; set; }
         public Cursor Cursor { get; set; }
         public ResourceDictionary Resources { get; set; }
 
@@ -325,11 +290,6 @@ namespace System.Windows
         public double ActualHeight
         {
             get { return RenderSize.Height; }
-        }
-
-        public DependencyObject Parent
-        {
-            get { return VisualParent; }
         }
 
         public event RoutedEventHandler Loaded;
@@ -362,15 +322,15 @@ namespace System.Windows
         {
             if (Loaded != null)
             {
-                Loaded(this, new RoutedEventArgs { OriginalSource = this });
+                Loaded(this, new RoutedEventArgs());
             }
         }
 
-        internal void RaiseSizeChanged(Size previous, Size current)
+        internal void RaiseSizeChanged(Size current)
         {
             if (SizeChanged != null)
             {
-                SizeChanged(this, new SizeChangedEventArgs { OriginalSource = this, PreviousSize = previous, NewSize = current });
+                SizeChanged(this, new SizeChangedEventArgs { NewSize = current });
             }
         }
 

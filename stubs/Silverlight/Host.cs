@@ -40,7 +40,6 @@ namespace System.Windows
         public static readonly List<ChildWindow> Windows = new List<ChildWindow>();
 
         internal static readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
-        internal static Thread UiThread;
         internal static UIElement Captured;
 
         /// <summary>
@@ -58,7 +57,6 @@ namespace System.Windows
             Captured = null;
             CompositionTarget.Reset();
             Deployment.Current.Dispatcher.Clear();
-            UiThread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
             Application app = create();
             Invoke(app.RaiseStartup);
@@ -157,7 +155,6 @@ namespace System.Windows
         {
             Point offset = OffsetOf(target);
             args.RootPoint = new Point(point.X + offset.X, point.Y + offset.Y);
-            args.OriginalSource = target;
             Invoke(delegate
             {
                 MouseButtonEventArgs button = args as MouseButtonEventArgs;
@@ -285,11 +282,10 @@ namespace System.Windows
             }
             if (size.Width != element.RenderSize.Width || size.Height != element.RenderSize.Height)
             {
-                Size previous = element.RenderSize;
                 element.RenderSize = size;
                 if (fe != null)
                 {
-                    Invoke(delegate { fe.RaiseSizeChanged(previous, size); });
+                    Invoke(delegate { fe.RaiseSizeChanged(size); });
                 }
             }
             if (fe != null)

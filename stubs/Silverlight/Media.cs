@@ -29,20 +29,8 @@ namespace System.Windows.Media
     {
     }
 
-    public class SolidColorBrush : Brush
-    {
-        public SolidColorBrush(Color color)
-        {
-            Color = color;
-        }
-
-        public Color Color { get; set; }
-    }
-
     public class GradientStop : DependencyObject
     {
-        public Color Color { get; set; }
-        public double Offset { get; set; }
     }
 
     public class LinearGradientBrush : Brush
@@ -52,8 +40,6 @@ namespace System.Windows.Media
             GradientStops = new List<GradientStop>();
         }
 
-        public Point StartPoint { get; set; }
-        public Point EndPoint { get; set; }
         public List<GradientStop> GradientStops { get; private set; }
     }
 
@@ -224,9 +210,6 @@ namespace System.Windows.Media.Animation
     /// </summary>
     public class Storyboard : Timeline
     {
-        public static readonly DependencyProperty TargetNameProperty = DependencyProperty.RegisterAttached("TargetName", null);
-        public static readonly DependencyProperty TargetPropertyProperty = DependencyProperty.RegisterAttached("TargetProperty", null);
-
         public Storyboard()
         {
             Children = new List<Timeline>();

@@ -19,7 +19,6 @@ namespace System.Net
     {
         public Stream Result { get; internal set; }
         public Exception Error { get; internal set; }
-        public bool Cancelled { get; internal set; }
     }
 
     public class OpenWriteCompletedEventArgs : EventArgs
@@ -36,8 +35,6 @@ namespace System.Net
     public class DownloadProgressChangedEventArgs : EventArgs
     {
         public int ProgressPercentage { get; internal set; }
-        public long BytesReceived { get; internal set; }
-        public long TotalBytesToReceive { get; internal set; }
     }
 
     public class WebClient
@@ -90,8 +87,6 @@ namespace System.Net
                             {
                                 result.Write(buffer, 0, read);
                                 DownloadProgressChangedEventArgs progress = new DownloadProgressChangedEventArgs();
-                                progress.BytesReceived = result.Length;
-                                progress.TotalBytesToReceive = total;
                                 progress.ProgressPercentage = total > 0 ? (int)(result.Length * 100 / total) : 0;
                                 dispatcher.BeginInvoke(delegate
                                 {
@@ -109,7 +104,6 @@ namespace System.Net
                 catch (Exception ex)
                 {
                     args.Error = ex;
-                    args.Cancelled = token.IsCancellationRequested;
                 }
                 dispatcher.BeginInvoke(delegate
                 {

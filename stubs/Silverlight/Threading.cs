@@ -21,11 +21,6 @@ namespace System.Windows.Threading
             }
         }
 
-        public bool CheckAccess()
-        {
-            return Thread.CurrentThread == SilverlightHost.UiThread;
-        }
-
         internal Action Dequeue()
         {
             lock (Gate)
@@ -68,11 +63,6 @@ namespace System.Windows.Threading
         internal DateTime Due;
 
         public TimeSpan Interval { get; set; }
-
-        public bool IsEnabled
-        {
-            get { return SilverlightHost.Timers.Contains(this); }
-        }
 
         public event EventHandler Tick;
 

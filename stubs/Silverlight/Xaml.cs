@@ -60,10 +60,6 @@ namespace System.Windows
                     if (local == "Name")
                     {
                         _names[attribute.Value] = target;
-                        if (target is FrameworkElement)
-                        {
-                            ((FrameworkElement)target).Name = attribute.Value;
-                        }
                     }
                     continue;
                 }
@@ -206,10 +202,6 @@ namespace System.Windows
             {
                 return text == "Auto" ? double.NaN : double.Parse(text, CultureInfo.InvariantCulture);
             }
-            if (type == typeof(int))
-            {
-                return int.Parse(text, CultureInfo.InvariantCulture);
-            }
             if (type == typeof(bool))
             {
                 return bool.Parse(text);
@@ -236,22 +228,6 @@ namespace System.Windows
                 double[] parts = ParseNumbers(text);
                 return new Point(parts[0], parts[1]);
             }
-            if (type == typeof(Color))
-            {
-                return ParseColor(text);
-            }
-            if (type == typeof(Brush))
-            {
-                return new SolidColorBrush(ParseColor(text));
-            }
-            if (type == typeof(TimeSpan))
-            {
-                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
-            }
-            if (type == typeof(Uri))
-            {
-                return new Uri(text, UriKind.RelativeOrAbsolute);
-            }
             return text;
         }
 
@@ -264,33 +240,6 @@ namespace System.Windows
                 numbers[i] = double.Parse(parts[i], CultureInfo.InvariantCulture);
             }
             return numbers;
-        }
-
-        private static Color ParseColor(string text)
-        {
-            if (text.StartsWith("#", StringComparison.Ordinal))
-            {
-                string hex = text.Substring(1);
-                if (hex.Length == 6)
-                {
-                    hex = "FF" + hex;
-                }
-                uint value = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-                return Color.FromArgb((byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value);
-            }
-            if (text == "Transparent")
-            {
-                return Color.FromArgb(0, 255, 255, 255);
-            }
-            if (text == "Black")
-            {
-                return Color.FromArgb(255, 0, 0, 0);
-            }
-            if (text == "Gray")
-            {
-                return Color.FromArgb(255, 128, 128, 128);
-            }
-            return Color.FromArgb(255, 255, 255, 255);
         }
 
         private object FindResource(string key)

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -38,7 +37,7 @@ namespace Face_Photo.Tests
                 Assert.True(centre[1] > 180 && centre[3] < 80);
                 Assert.Equal(Visibility.Visible, session.Page.TooltipStackPanel.Visibility);
                 Assert.Equal(session.App.strbinding.strHowClipTooltipws, session.Page.TooltipText.Text);
-                Assert.Single(SilverlightHost.Windows.OfType<Demo>());
+                Assert.Single(Session.Windows<Demo>());
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Windows;
 using Xunit;
@@ -17,7 +16,7 @@ namespace Face_Photo.Tests
         private static Login OpenLogin(Session session)
         {
             SilverlightHost.Click(session.Page.btnSignup);
-            return SilverlightHost.Windows.OfType<Login>().Single();
+            return Assert.Single(Session.Windows<Login>());
         }
 
         private static void Register(Session session, string line)
@@ -190,7 +189,7 @@ namespace Face_Photo.Tests
             {
                 session.Page.TooltipStackPanel.Visibility = Visibility.Visible;
                 SilverlightHost.Click(session.Page.BtnDemo);
-                Assert.Single(SilverlightHost.Windows.OfType<Demo>());
+                Assert.Single(Session.Windows<Demo>());
                 Assert.Equal(Visibility.Collapsed, session.Page.TooltipStackPanel.Visibility);
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
@@ -24,7 +23,7 @@ namespace Face_Photo.Tests
         {
             session.Until(delegate { return session.Page.BtnPrevStep.Visibility == Visibility.Visible; });
             SilverlightHost.Click(session.Page.Savebtn);
-            return SilverlightHost.Windows.OfType<FunctionSetWindow>().Single();
+            return Assert.Single(Session.Windows<FunctionSetWindow>());
         }
 
         private static SKBitmap Frame(SKCodec codec, int index)
@@ -61,7 +60,7 @@ namespace Face_Photo.Tests
                         Assert.Equal(new SKColor(0xEE, 0xEE, 0xEE), frame.GetPixel(95, 95));
                     }
                 }
-                Assert.Empty(SilverlightHost.Windows.OfType<UploadImageWindow>());
+                Assert.Empty(Session.Windows<UploadImageWindow>());
             }
         }
 
@@ -102,8 +101,8 @@ namespace Face_Photo.Tests
                 settings = OpenSettings(session);
                 SilverlightHost.Click(settings.checkBox2);
                 SilverlightHost.Click(settings.OKButton);
-                Assert.Empty(SilverlightHost.Windows.OfType<FunctionSetWindow>());
-                Assert.Empty(SilverlightHost.Windows.OfType<UploadImageWindow>());
+                Assert.Empty(Session.Windows<FunctionSetWindow>());
+                Assert.Empty(Session.Windows<UploadImageWindow>());
                 Assert.Empty(Directory.GetFiles(session.Data));
             }
         }
@@ -118,7 +117,7 @@ namespace Face_Photo.Tests
                 SilverlightHost.Click(settings.checkBox2);
                 SilverlightHost.NameNextFile(Path.Combine(session.Data, "up.gif"));
                 SilverlightHost.Click(settings.OKButton);
-                UploadImageWindow upload = SilverlightHost.Windows.OfType<UploadImageWindow>().Single();
+                UploadImageWindow upload = Assert.Single(Session.Windows<UploadImageWindow>());
                 session.Until(delegate { return upload.button1.IsEnabled; });
                 Assert.Equal(upload.progressBar1.Maximum, upload.progressBar1.Value);
                 string url = "http://www.gallery-host.example/social-galleries/index.php/alice";
@@ -141,7 +140,7 @@ namespace Face_Photo.Tests
                 session.PrepareFace();
                 session.Until(delegate { return session.Page.BtnPrevStep.Visibility == Visibility.Visible; });
                 SilverlightHost.Click(session.Page.btnAdjust);
-                Adjust adjust = SilverlightHost.Windows.OfType<Adjust>().Single();
+                Adjust adjust = Assert.Single(Session.Windows<Adjust>());
                 session.Until(delegate { return adjust.getFinalBitmap() != null; });
                 int[] before = Session.Argb(adjust.getFinalBitmap(), 48, 44);
                 adjust.SliderRGB.Value = -255;
@@ -155,7 +154,7 @@ namespace Face_Photo.Tests
 
                 SilverlightHost.Click(adjust.Result);
                 Assert.Same(adjust.getFinalBitmap(), session.Page.PhotoImage2.Source);
-                FunctionSetWindow settings = SilverlightHost.Windows.OfType<FunctionSetWindow>().Single();
+                FunctionSetWindow settings = Assert.Single(Session.Windows<FunctionSetWindow>());
                 string file = Path.Combine(session.Data, "adjusted.gif");
                 SilverlightHost.NameNextFile(file);
                 SilverlightHost.Click(settings.OKButton);

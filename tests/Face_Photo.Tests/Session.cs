@@ -172,6 +172,22 @@ namespace Face_Photo.Tests
         }
 
         /// <summary>
+        /// The open ChildWindows of type T.
+        /// </summary>
+        public static List<T> Windows<T>() where T : System.Windows.Controls.ChildWindow
+        {
+            List<T> found = new List<T>();
+            foreach (System.Windows.Controls.ChildWindow window in SilverlightHost.Windows)
+            {
+                if (window is T)
+                {
+                    found.Add((T)window);
+                }
+            }
+            return found;
+        }
+
+        /// <summary>
         /// Alpha, red, green and blue of a pixel of a bitmap.
         /// </summary>
         public static int[] Argb(System.Windows.Media.Imaging.WriteableBitmap bitmap, int x, int y)
