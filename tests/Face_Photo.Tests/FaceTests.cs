@@ -29,7 +29,7 @@ namespace Face_Photo.Tests
                 Assert.Null(session.Page.PhotoImage.Source);
                 Assert.Equal("", session.Page.YourPhotoFilePath.Text);
 
-                string photo = Photos.Write();
+                string photo = Photos.Write(session.Templates);
                 SilverlightHost.NameNextFile(photo);
                 SilverlightHost.Click(session.Page.SelectPhoto);
                 Assert.Equal(System.IO.Path.GetFileName(photo), session.Page.YourPhotoFilePath.Text);

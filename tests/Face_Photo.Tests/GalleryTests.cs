@@ -80,7 +80,7 @@ namespace Face_Photo.Tests
 
                 session.PassLicenceCheckForTest();
                 SilverlightHost.Click(page.BtnNextStep);
-                SilverlightHost.NameNextFile(Photos.Write());
+                SilverlightHost.NameNextFile(Photos.Write(session.Templates));
                 SilverlightHost.Click(page.SelectPhoto);
                 SilverlightHost.Click(page.BtnNextStep);
                 Assert.Equal(Visibility.Visible, page.AdjustGrid.Visibility);

@@ -9,9 +9,9 @@ namespace Face_Photo.Tests
     /// </summary>
     internal static class Photos
     {
-        public static string Write()
+        public static string Write(string folder)
         {
-            string path = Path.Combine(Path.GetTempPath(), "face-" + Path.GetRandomFileName() + ".jpg");
+            string path = Path.Combine(folder, "face.jpg");
             using (SKBitmap bitmap = new SKBitmap(120, 100))
             {
                 using (SKCanvas canvas = new SKCanvas(bitmap))

@@ -53,6 +53,7 @@ namespace Face_Photo.Tests
                     Assert.Equal(96, codec.Info.Width);
                     Assert.Equal(-1, codec.RepetitionCount);
                     Assert.Equal(100, codec.FrameInfo[1].Duration);
+                    Assert.Equal(SKCodecAnimationDisposalMethod.Keep, codec.FrameInfo[1].DisposalMethod);
                     using (SKBitmap frame = Frame(codec, 0))
                     {
                         SKColor face = frame.GetPixel(48, 44);

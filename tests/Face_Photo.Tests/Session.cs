@@ -146,7 +146,7 @@ namespace Face_Photo.Tests
             ChooseTemplate(0);
             PassLicenceCheckForTest();
             SilverlightHost.Click(Page.BtnNextStep);
-            SilverlightHost.NameNextFile(Photos.Write());
+            SilverlightHost.NameNextFile(Photos.Write(Templates));
             SilverlightHost.Click(Page.SelectPhoto);
             SilverlightHost.Click(Page.BtnNextStep);
             Until(delegate { return Page.PhotoImage.ActualWidth > 0 && Page.PhotoImage2.ActualWidth > 0; });
