@@ -152,7 +152,7 @@ namespace System.Windows.Media
 
         internal override SKPath ToPath()
         {
-            SKPath path = new SKPath();
+            SKPathBuilder path = new SKPathBuilder();
             foreach (PathFigure figure in Figures)
             {
                 path.MoveTo((float)figure.StartPoint.X, (float)figure.StartPoint.Y);
@@ -169,7 +169,7 @@ namespace System.Windows.Media
                     path.Close();
                 }
             }
-            return path;
+            return path.Detach();
         }
     }
 
