@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Windows.Controls;
-using System.Windows.Media;
 using System.Xml.Linq;
 
 namespace System.Windows

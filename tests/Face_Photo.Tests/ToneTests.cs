@@ -37,6 +37,11 @@ namespace Face_Photo.Tests
                 SilverlightHost.MouseUp(page.ContrastSlider, new Point(0, 0));
                 Assert.Equal(new int[] { 255, 255, 255, 255 }, FaceCentre(page));
 
+                // Tone effects do not stack: gamma works on the raw cut-out again.
+                page.GammaSlider.Value = 2.0;
+                SilverlightHost.MouseUp(page.GammaSlider, new Point(0, 0));
+                Assert.Equal((int)Math.Round(255 * Math.Sqrt(plain[3] / 255.0)), FaceCentre(page)[3]);
+
                 page.SaturationSlider.Value = -255;
                 SilverlightHost.MouseUp(page.SaturationSlider, new Point(0, 0));
                 int[] grey = FaceCentre(page);
@@ -59,21 +64,6 @@ namespace Face_Photo.Tests
                 SilverlightHost.Click(page.btnPlus_Hue);
                 Assert.Equal(0.05, page.HueSlider.Value, 3);
                 Assert.NotEqual(plain, FaceCentre(page));
-            }
-        }
-
-        [Fact]
-        public void GammaLightensTheFace()
-        {
-            using (Session session = Session.Start())
-            {
-                session.PrepareFace();
-                MainPage page = session.Page;
-                int[] plain = FaceCentre(page);
-                page.GammaSlider.Value = 2.0;
-                SilverlightHost.MouseUp(page.GammaSlider, new Point(0, 0));
-                int[] lighter = FaceCentre(page);
-                Assert.Equal((int)Math.Round(255 * Math.Sqrt(plain[3] / 255.0)), lighter[3]);
             }
         }
 
