@@ -15,12 +15,14 @@ namespace Face_Photo
         }
 
         /// <summary>
-        /// Lays the handles and ClipImage out for LayoutRoot's current size.
+        /// Lays the outline, the handles and ClipImage out for LayoutRoot's current size.
         /// </summary>
         public void UpdateData()
         {
             double width = LayoutRoot.Width;
             double height = LayoutRoot.Height;
+            Outline.Width = width;
+            Outline.Height = height - 50;
             ClipImage.Width = width - 20;
             ClipImage.Height = height - 70;
             RotateEllipse.SetValue(Canvas.LeftProperty, width / 2.0 - 10.0);

@@ -9,12 +9,11 @@ namespace System.Windows.Media.Imaging
     {
         public enum FlipMode
         {
-            Vertical,
-            Horizontal
+            Vertical
         }
 
         /// <summary>
-        /// A new bitmap turned upside down (Vertical) or mirrored left to right (Horizontal).
+        /// A new bitmap mirrored about its vertical axis (Vertical): each row reversed, the rows in their order.
         /// </summary>
         public static WriteableBitmap Flip(this WriteableBitmap bmp, FlipMode flipMode)
         {
@@ -25,8 +24,7 @@ namespace System.Windows.Media.Imaging
             {
                 for (int x = 0; x < width; x++)
                 {
-                    int source = flipMode == FlipMode.Vertical ? (height - 1 - y) * width + x : y * width + (width - 1 - x);
-                    result.Pixels[y * width + x] = bmp.Pixels[source];
+                    result.Pixels[y * width + x] = bmp.Pixels[y * width + (width - 1 - x)];
                 }
             }
             return result;
@@ -73,8 +71,8 @@ namespace System.Windows.Media.Imaging
         }
 
         /// <summary>
-        /// A new bitmap rotated by angle degrees about its centre, transparent where nothing lands.
-        /// With crop it keeps the input size and cuts the turned corners off; without, it grows to hold them.
+        /// A new bitmap rotated by angle degrees about its centre, transparent where nothing lands;
+        /// it keeps the input size and cuts the turned corners off (the code always passes crop).
         /// </summary>
         public static WriteableBitmap RotateFree(this WriteableBitmap bmp, int angle, bool crop)
         {
@@ -83,27 +81,20 @@ namespace System.Windows.Media.Imaging
             double sin = Math.Sin(radians);
             int width = bmp.PixelWidth;
             int height = bmp.PixelHeight;
-            int newWidth = width;
-            int newHeight = height;
-            if (!crop)
-            {
-                newWidth = (int)Math.Ceiling(Math.Abs(width * cos) + Math.Abs(height * sin));
-                newHeight = (int)Math.Ceiling(Math.Abs(width * sin) + Math.Abs(height * cos));
-            }
-            WriteableBitmap result = new WriteableBitmap(newWidth, newHeight);
+            WriteableBitmap result = new WriteableBitmap(width, height);
             double centreX = width / 2.0;
             double centreY = height / 2.0;
-            for (int y = 0; y < newHeight; y++)
+            for (int y = 0; y < height; y++)
             {
-                for (int x = 0; x < newWidth; x++)
+                for (int x = 0; x < width; x++)
                 {
-                    double dx = x + 0.5 - newWidth / 2.0;
-                    double dy = y + 0.5 - newHeight / 2.0;
+                    double dx = x + 0.5 - centreX;
+                    double dy = y + 0.5 - centreY;
                     int sx = (int)Math.Floor(dx * cos + dy * sin + centreX);
                     int sy = (int)Math.Floor(-dx * sin + dy * cos + centreY);
                     if (sx >= 0 && sy >= 0 && sx < width && sy < height)
                     {
-                        result.Pixels[y * newWidth + x] = bmp.Pixels[sy * width + sx];
+                        result.Pixels[y * width + x] = bmp.Pixels[sy * width + sx];
                     }
                 }
             }

@@ -133,9 +133,16 @@ namespace Face_Photo.Tests
                 SilverlightHost.MouseUp(page.PhotoImage, new Point(60, 70));
                 Assert.True(Session.Argb(Shown(page.PhotoImage), 60, 22)[2] > 150);
 
+                Assert.True(Session.Argb(session.Get<WriteableBitmap>("_wbEffectBitmap"), 5, 50)[2] > 150);
+                // Flip mirrors left to right: the yellow block at the left edge comes back at the
+                // right, and the green band stays on top.
                 SilverlightHost.Click(page.DelPoint);
-                Assert.True(Session.Argb(session.Get<WriteableBitmap>("_wbEffectBitmap"), 60, 95)[2] > 150);
-                Assert.True(Session.Argb(Shown(page.PhotoImage), 60, 22)[2] < 100);
+                int[] right = Session.Argb(session.Get<WriteableBitmap>("_wbEffectBitmap"), 114, 50);
+                Assert.True(right[1] > 150 && right[2] > 150 && right[3] < 100);
+                Assert.True(Session.Argb(session.Get<WriteableBitmap>("_wbEffectBitmap"), 5, 50)[2] < 100);
+                Assert.True(Session.Argb(session.Get<WriteableBitmap>("_wbEffectBitmap"), 60, 5)[2] > 150);
+                int[] shown = Session.Argb(Shown(page.PhotoImage), 114, 70);
+                Assert.True(shown[1] > 150 && shown[2] > 150 && shown[3] < 100);
             }
         }
     }

@@ -86,12 +86,16 @@ namespace Face_Photo.Tests
                 Assert.Equal(width + 10, frame.LayoutRoot.Width);
                 Assert.Equal(height + 20, frame.LayoutRoot.Height);
                 Assert.Equal(frame.LayoutRoot.Width - 20, page.ClipImage2.Width);
+                Assert.Equal(width + 10, frame.Outline.Width);
+                Assert.Equal(height - 30, frame.Outline.Height);
 
                 SilverlightHost.MouseDown(frame.LeftTop, new Point(5, 5));
                 SilverlightHost.MouseMove(frame.LeftTop, new Point(500, 500));
                 SilverlightHost.MouseUp(frame.LeftTop, new Point(500, 500));
                 Assert.Equal(50, frame.LayoutRoot.Width);
                 Assert.Equal(100, frame.LayoutRoot.Height);
+                SilverlightHost.RunFor(TimeSpan.FromMilliseconds(50));
+                Assert.Equal(50, frame.Outline.Height);
 
                 double left = (double)frame.GetValue(Canvas.LeftProperty);
                 SilverlightHost.MouseDown(frame.ClipImage, new Point(5, 5));
