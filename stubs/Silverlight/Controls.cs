@@ -23,12 +23,6 @@ namespace System.Windows.Controls
             base.InsertItem(index, item);
         }
 
-        protected override void SetItem(int index, UIElement item)
-        {
-            UIElement.Adopt(_owner, item);
-            base.SetItem(index, item);
-        }
-
         protected override void RemoveItem(int index)
         {
             this[index].VisualParent = null;
@@ -84,8 +78,8 @@ namespace System.Windows.Controls
 
     public class Canvas : Panel
     {
-        public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", 0.0);
-        public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", 0.0);
+        public static readonly DependencyProperty LeftProperty = new DependencyProperty(0.0);
+        public static readonly DependencyProperty TopProperty = new DependencyProperty(0.0);
     }
 
     public class StackPanel : Panel
@@ -239,7 +233,7 @@ namespace System.Windows.Controls
                 _value = Math.Max(Minimum, Math.Min(Maximum, value));
                 if (old != _value && ValueChanged != null)
                 {
-                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(old, _value));
+                    ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(_value));
                 }
             }
         }
@@ -369,13 +363,13 @@ namespace System.Windows.Controls
         }
     }
 
+    /// <summary>
+    /// No tooltip is shown, so nothing is kept.
+    /// </summary>
     public static class ToolTipService
     {
-        private static readonly DependencyProperty ToolTipProperty = DependencyProperty.RegisterAttached("ToolTip", null);
-
         public static void SetToolTip(DependencyObject element, object value)
         {
-            element.SetValue(ToolTipProperty, value);
         }
     }
 

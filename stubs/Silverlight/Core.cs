@@ -97,29 +97,17 @@ namespace System.Windows
     /// </summary>
     public class DependencyProperty
     {
-        internal string Name;
         internal object DefaultValue;
 
-        internal DependencyProperty(string name, object defaultValue)
+        internal DependencyProperty(object defaultValue)
         {
-            Name = name;
             DefaultValue = defaultValue;
-        }
-
-        internal static DependencyProperty RegisterAttached(string name, object defaultValue)
-        {
-            return new DependencyProperty(name, defaultValue);
         }
     }
 
     public class DependencyObject
     {
         private Dictionary<DependencyProperty, object> _values = new Dictionary<DependencyProperty, object>();
-
-        /// <summary>
-        /// XAML attributes that only place or style an element, kept as plain values.
-        /// </summary>
-        internal Dictionary<string, object> XamlValues = new Dictionary<string, object>();
 
         public Dispatcher Dispatcher
         {
@@ -162,13 +150,11 @@ namespace System.Windows
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue)
+        public RoutedPropertyChangedEventArgs(T newValue)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public T OldValue { get; private set; }
         public T NewValue { get; private set; }
     }
 
@@ -218,18 +204,16 @@ namespace System.Windows
         public event MouseEventHandler MouseEnter;
         public event MouseEventHandler MouseLeave;
 
+        /// <summary>
+        /// The host routes each mouse event to the element it names, so capture changes nothing.
+        /// </summary>
         public bool CaptureMouse()
         {
-            SilverlightHost.Captured = this;
             return true;
         }
 
         public void ReleaseMouseCapture()
         {
-            if (SilverlightHost.Captured == this)
-            {
-                SilverlightHost.Captured = null;
-            }
         }
 
         /// <summary>
@@ -451,7 +435,6 @@ namespace System.Windows
 
     public enum MessageBoxResult
     {
-        None,
         OK
     }
 

@@ -40,7 +40,6 @@ namespace System.Windows
         public static readonly List<ChildWindow> Windows = new List<ChildWindow>();
 
         internal static readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
-        internal static UIElement Captured;
 
         /// <summary>
         /// Starts a new run on the calling thread, which becomes the UI thread: creates the
@@ -54,10 +53,8 @@ namespace System.Windows
             Windows.Clear();
             Timers.Clear();
             _nextFiles.Clear();
-            Captured = null;
             CompositionTarget.Reset();
             Deployment.Current.Dispatcher.Clear();
-            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
             Application app = create();
             Invoke(app.RaiseStartup);
             Layout();

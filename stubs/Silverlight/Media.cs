@@ -206,7 +206,7 @@ namespace System.Windows.Media.Animation
     }
 
     /// <summary>
-    /// Begin and Stop only mark the storyboard running; nothing is animated.
+    /// Begin and Stop do nothing; nothing is animated.
     /// </summary>
     public class Storyboard : Timeline
     {
@@ -216,16 +216,13 @@ namespace System.Windows.Media.Animation
         }
 
         public List<Timeline> Children { get; private set; }
-        public bool IsRunning { get; private set; }
 
         public void Begin()
         {
-            IsRunning = true;
         }
 
         public void Stop()
         {
-            IsRunning = false;
         }
     }
 }

@@ -24,12 +24,10 @@ namespace System.Net
     public class OpenWriteCompletedEventArgs : EventArgs
     {
         public Stream Result { get; internal set; }
-        public Exception Error { get; internal set; }
     }
 
     public class WriteStreamClosedEventArgs : EventArgs
     {
-        public Exception Error { get; internal set; }
     }
 
     public class DownloadProgressChangedEventArgs : EventArgs
@@ -151,9 +149,9 @@ namespace System.Net
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    args.Error = ex;
+                    // The code reads no error of the upload; WriteStreamClosed is raised all the same.
                 }
                 dispatcher.BeginInvoke(delegate
                 {

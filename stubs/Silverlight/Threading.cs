@@ -1,7 +1,6 @@
 // Stand-in of the Silverlight host: the UI thread's dispatcher and its clock-driven timers.
 using System;
 using System.Collections.Generic;
-using System.Threading;
 
 namespace System.Windows.Threading
 {
@@ -39,22 +38,6 @@ namespace System.Windows.Threading
             {
                 _queue.Clear();
             }
-        }
-    }
-
-    /// <summary>
-    /// Posts completions of awaited or callback work back to the dispatcher queue.
-    /// </summary>
-    internal class DispatcherSynchronizationContext : SynchronizationContext
-    {
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            Deployment.Current.Dispatcher.BeginInvoke(delegate { d(state); });
-        }
-
-        public override SynchronizationContext CreateCopy()
-        {
-            return this;
         }
     }
 

@@ -164,7 +164,7 @@ namespace System.Windows
 
         /// <summary>
         /// An event is hooked to the component's method of that name; a property is converted and
-        /// set; any other attribute is kept as a plain value.
+        /// set; any other attribute (one that only places or styles an element) is left out.
         /// </summary>
         private void SetMember(object target, string name, string text)
         {
@@ -179,10 +179,6 @@ namespace System.Windows
             if (property != null && property.CanWrite)
             {
                 property.SetValue(target, ConvertValue(text, property.PropertyType));
-            }
-            else if (target is DependencyObject)
-            {
-                ((DependencyObject)target).XamlValues[name] = ConvertValue(text, typeof(object));
             }
         }
 

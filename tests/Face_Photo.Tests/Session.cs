@@ -198,7 +198,6 @@ namespace Face_Photo.Tests
 
         public void Dispose()
         {
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             System.Threading.Tasks.Task.Run(delegate { return Server.WebApp.StopAsync(); }).Wait();
             Directory.Delete(Templates, true);
             Directory.Delete(Data, true);
