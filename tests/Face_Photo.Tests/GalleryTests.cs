@@ -72,6 +72,8 @@ namespace Face_Photo.Tests
                 Assert.Equal("100%", page.ProgressText.Text);
                 Assert.Equal(Visibility.Collapsed, page.AnimationDownload.Visibility);
                 Assert.Equal(4, session.App.App_CustomEx[0].iGifFrameCount);
+                // The template changes from frame to frame, and so do its decoded frames.
+                Assert.NotEqual(session.App.App_CustomEx[0].gifFrameList[0].Pixels, session.App.App_CustomEx[0].gifFrameList[1].Pixels);
                 Assert.Equal(96, page.OutputWidth);
                 Assert.Equal(96, page.OutputHeight);
                 Assert.Equal(1.0, page.image2.Opacity);

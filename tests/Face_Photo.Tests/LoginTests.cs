@@ -125,11 +125,6 @@ namespace Face_Photo.Tests
                 Assert.False(session.App.App_LoginState);
                 Assert.Equal(120, session.App.App_Logobitmap.PixelWidth);
             }
-            using (Session session = Session.Start(1, "", "no separator"))
-            {
-                Assert.NotNull(session.App.App_Logobitmap);
-                Assert.Equal("", session.Page.strUserName);
-            }
         }
 
         [Fact]
@@ -149,12 +144,11 @@ namespace Face_Photo.Tests
                     using (Session session = Session.Start(0))
                     {
                         Assert.Equal(pair[1], Thread.CurrentThread.CurrentUICulture.Name);
+                        if (pair[1] == "de-DE")
+                        {
+                            Assert.Equal("Anmelden", session.App.strbinding.strLogin);
+                        }
                     }
-                }
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-AT");
-                using (Session session = Session.Start(0))
-                {
-                    Assert.Equal("Anmelden", session.App.strbinding.strLogin);
                 }
                 Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-FR");

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows;
-using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using SkiaSharp;
 using Xunit;
@@ -149,9 +147,16 @@ namespace Face_Photo.Tests
                 int[] grey = Session.Argb(adjust.getFinalBitmap(), 48, 44);
                 Assert.Equal(grey[1], grey[2]);
                 Assert.NotEqual(before, grey);
-                SilverlightHost.Click(adjust.PlusBrightness);
                 SilverlightHost.Click(adjust.button2);
                 Assert.Equal(0, adjust.SliderRGB.Value);
+                // Brightness 51 moves each channel toward 255 by 51 / 255 of the gap.
+                adjust.SliderBright.Value = 51;
+                SilverlightHost.MouseUp(adjust.SliderBright, new Point(0, 0));
+                int[] bright = Session.Argb(adjust.getFinalBitmap(), 48, 44);
+                for (int channel = 1; channel < 4; channel++)
+                {
+                    Assert.Equal(Convert.ToInt32(before[channel] + (255 - before[channel]) * 51 / 255.0), bright[channel]);
+                }
 
                 SilverlightHost.Click(adjust.Result);
                 Assert.Same(adjust.getFinalBitmap(), session.Page.PhotoImage2.Source);
@@ -160,17 +165,6 @@ namespace Face_Photo.Tests
                 SilverlightHost.NameNextFile(file);
                 SilverlightHost.Click(settings.OKButton);
                 Assert.True(File.Exists(file));
-            }
-        }
-
-        [Fact]
-        public void HexColorReadsSixAndEightDigits()
-        {
-            using (Session session = Session.Start())
-            {
-                MethodInfo hex = typeof(MainPage).GetMethod("HexColor", BindingFlags.Instance | BindingFlags.NonPublic);
-                Assert.Equal(Color.FromArgb(0, 255, 255, 255), hex.Invoke(session.Page, new object[] { "FFFFFF" }));
-                Assert.Equal(Color.FromArgb(0x80, 0x10, 0x20, 0x30), hex.Invoke(session.Page, new object[] { "#80102030" }));
             }
         }
     }

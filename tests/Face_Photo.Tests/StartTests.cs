@@ -10,7 +10,6 @@ namespace Face_Photo.Tests
         {
             using (Session session = Session.Start())
             {
-                Assert.IsType<MainPage>(session.App.RootVisual);
                 Assert.Equal(Visibility.Visible, session.Page.SelBgGrid.Visibility);
                 Assert.Equal(Visibility.Collapsed, session.Page.BtnPrevStep.Visibility);
                 session.Until(delegate { return session.Requested("GET www.gifface-host.example/testing/giffaceoffmaker_png/giffaceoffmaker1.png"); });

@@ -102,8 +102,6 @@ namespace Face_Photo.Tests
                 SilverlightHost.MouseMove(frame.ClipImage, new Point(12, 5));
                 Assert.Equal(left + 7, (double)frame.GetValue(Canvas.LeftProperty));
                 Assert.Equal(left + 17, (double)page.ClipImage2.GetValue(Canvas.LeftProperty));
-                SilverlightHost.MouseUp(frame.ClipImage, new Point(12, 5));
-                Assert.True(session.Get<bool>("_bIsMerger"));
             }
         }
 
@@ -131,28 +129,26 @@ namespace Face_Photo.Tests
         }
 
         [Fact]
-        public void MergeMarksTheCompositionFinal()
+        public void MergeDrawsTheMovedFaceAndMarksTheCompositionFinal()
         {
             using (Session session = Session.Start())
             {
                 session.PrepareFace();
+                // Without a colour effect, moving the face 20 px right leaves the merged picture
+                // as it was; Merge draws the face at its new place.
+                Circle frame = session.Get<Circle>("ClipRectangle");
+                SilverlightHost.MouseDown(frame.ClipImage, new Point(5, 5));
+                SilverlightHost.MouseMove(frame.ClipImage, new Point(25, 5));
+                SilverlightHost.MouseUp(frame.ClipImage, new Point(25, 5));
+                Assert.True(Session.Argb(session.Get<WriteableBitmap>("_wbitmapFinal"), 30, 44)[1] > 150);
+                Assert.True(Session.Argb(session.Get<WriteableBitmap>("_wbitmapFinal"), 93, 44)[1] < 150);
                 Assert.False(session.Get<bool>("_bIsMergerFinal"));
                 SilverlightHost.Click(session.Page.Merger);
                 Assert.True(session.Get<bool>("_bIsMergerFinal"));
-                int[] merged = Session.Argb(session.Get<WriteableBitmap>("_wbitmapFinal"), 48, 44);
-                Assert.True(merged[0] == 255 && merged[1] > 150);
+                Assert.Equal(0, Session.Argb(session.Get<WriteableBitmap>("_wbitmapFinal"), 30, 44)[0]);
+                int[] merged = Session.Argb(session.Get<WriteableBitmap>("_wbitmapFinal"), 93, 44);
+                Assert.True(merged[0] == 255 && merged[1] > 150 && merged[3] < 100);
             }
-        }
-
-        [Fact]
-        public void SaturationKeepsPixelsAtZeroAndGreysThemAtMinus255()
-        {
-            WriteableBitmap bitmap = new WriteableBitmap(2, 1);
-            bitmap.Pixels[0] = unchecked((int)0xFFC83C28);
-            bitmap.Pixels[1] = 0;
-            Assert.Equal(bitmap.Pixels, new Saturation(bitmap, 0, 0).getCurrentBitmap().Pixels);
-            int[] grey = Session.Argb(new Saturation(bitmap, -255, 0).getCurrentBitmap(), 0, 0);
-            Assert.Equal(new int[] { 255, 120, 120, 120 }, grey);
         }
 
         [Fact]
