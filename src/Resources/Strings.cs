@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Resources;
 
 namespace Face_Photo.Resources
@@ -11,28 +10,11 @@ namespace Face_Photo.Resources
     {
         private static ResourceManager resourceMan = new ResourceManager("Face_Photo.Resources.Strings", typeof(Strings).Assembly);
 
-        public Strings()
-        {
-        }
-
-        public static ResourceManager ResourceManager
-        {
-            get
-            {
-                return resourceMan;
-            }
-        }
-
-        /// <summary>
-        /// Null reads the thread's current UI culture.
-        /// </summary>
-        public static CultureInfo Culture { get; set; }
-
         public string strBgNotDownload
         {
             get
             {
-                return ResourceManager.GetString("strBgNotDownload", Culture);
+                return resourceMan.GetString("strBgNotDownload");
             }
         }
 
@@ -40,7 +22,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strClipAfterTooltip", Culture);
+                return resourceMan.GetString("strClipAfterTooltip");
             }
         }
 
@@ -48,7 +30,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strHowClipTooltipws", Culture);
+                return resourceMan.GetString("strHowClipTooltipws");
             }
         }
 
@@ -56,7 +38,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strLogin", Culture);
+                return resourceMan.GetString("strLogin");
             }
         }
 
@@ -64,7 +46,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strLoginFailed2", Culture);
+                return resourceMan.GetString("strLoginFailed2");
             }
         }
 
@@ -72,7 +54,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strPhotoNotSel", Culture);
+                return resourceMan.GetString("strPhotoNotSel");
             }
         }
 
@@ -80,7 +62,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strSignUp", Culture);
+                return resourceMan.GetString("strSignUp");
             }
         }
 
@@ -88,7 +70,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strSignupEmail", Culture);
+                return resourceMan.GetString("strSignupEmail");
             }
         }
 
@@ -96,7 +78,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strSignupEmailError", Culture);
+                return resourceMan.GetString("strSignupEmailError");
             }
         }
 
@@ -104,7 +86,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strSignupEmailValid", Culture);
+                return resourceMan.GetString("strSignupEmailValid");
             }
         }
 
@@ -112,7 +94,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strSignupSuccess", Culture);
+                return resourceMan.GetString("strSignupSuccess");
             }
         }
 
@@ -120,7 +102,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strSignupTitle", Culture);
+                return resourceMan.GetString("strSignupTitle");
             }
         }
 
@@ -128,7 +110,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strSignupUserError", Culture);
+                return resourceMan.GetString("strSignupUserError");
             }
         }
 
@@ -136,7 +118,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strUpload", Culture);
+                return resourceMan.GetString("strUpload");
             }
         }
 
@@ -144,7 +126,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strUserNameError", Culture);
+                return resourceMan.GetString("strUserNameError");
             }
         }
 
@@ -152,7 +134,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strUserPasswordError", Culture);
+                return resourceMan.GetString("strUserPasswordError");
             }
         }
 
@@ -160,7 +142,7 @@ namespace Face_Photo.Resources
         {
             get
             {
-                return ResourceManager.GetString("strWaitDownloadBg", Culture);
+                return resourceMan.GetString("strWaitDownloadBg");
             }
         }
     }

@@ -158,8 +158,7 @@ namespace System.Windows
                 return;
             }
             DependencyProperty property = (DependencyProperty)field.GetValue(null);
-            Type type = property.DefaultValue != null ? property.DefaultValue.GetType() : typeof(string);
-            ((DependencyObject)target).SetValue(property, ConvertValue(text, type));
+            ((DependencyObject)target).SetValue(property, ConvertValue(text, property.DefaultValue.GetType()));
         }
 
         /// <summary>

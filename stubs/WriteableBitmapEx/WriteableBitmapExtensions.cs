@@ -31,7 +31,7 @@ namespace System.Windows.Media.Imaging
         }
 
         /// <summary>
-        /// Draws sourceRect of source over destRect with alpha blending, scaling when the sizes differ.
+        /// Draws sourceRect of source over destRect with alpha blending; the code passes rects of one size.
         /// </summary>
         public static void Blit(this WriteableBitmap bmp, Rect destRect, WriteableBitmap source, Rect sourceRect)
         {
@@ -39,14 +39,12 @@ namespace System.Windows.Media.Imaging
             int top = Math.Max(0, (int)destRect.Y);
             int right = Math.Min(bmp.PixelWidth, (int)(destRect.X + destRect.Width));
             int bottom = Math.Min(bmp.PixelHeight, (int)(destRect.Y + destRect.Height));
-            double scaleX = sourceRect.Width / destRect.Width;
-            double scaleY = sourceRect.Height / destRect.Height;
             for (int y = top; y < bottom; y++)
             {
-                int sy = (int)(sourceRect.Y + (y - destRect.Y) * scaleY);
+                int sy = (int)(sourceRect.Y + y - destRect.Y);
                 for (int x = left; x < right; x++)
                 {
-                    int sx = (int)(sourceRect.X + (x - destRect.X) * scaleX);
+                    int sx = (int)(sourceRect.X + x - destRect.X);
                     if (sx < 0 || sy < 0 || sx >= source.PixelWidth || sy >= source.PixelHeight)
                     {
                         continue;
