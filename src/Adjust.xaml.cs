@@ -583,7 +583,7 @@ namespace Face_Photo
                     iHue -= 360;
                 }
 
-                int	iLeftTop2 = Convert.ToInt32(iHue / 60.0);
+                int	iLeftTop2 = iHue / 60;
                 // from_Lowbytes is the position inside the 60-degree sector, and odd sectors count
                 // it down. It is then scaled from 0..60 to 0..255 with rounding, so 30 becomes
                 // 128.
@@ -662,20 +662,21 @@ namespace Face_Photo
             iGapValue2 = _iSaturationValue;
             if (iGapValue2 > 0)
             {
-                iGapValue2 = iGapValue2 + fLightness>= 255.0 ? fLightness: 255.0 - fLightness;
-                // A positive setting becomes a factor of 65025 / s - 255. At s = 255 the factor is
-                // 0, at s = 100 it is 395.25, and at s = 0.05 it is about 1.3 million, which
-                // drives channels to the 0 or 255 clamp. A negative setting is used as it is.
-                iGapValue2 = 65025.0 / _iSaturationValue - 255.0;
+                iGapValue2 = iGapValue2 + fLightness>= 255.0 ? fLightness: 255.0 - iGapValue2;
+                // A positive setting s becomes a factor of 65025 / (255 - s) - 255, about 0.05 at
+                // s = 0.05 and rising with s. From s = 255 - fLightness on it is 65025 / fLightness
+                // - 255, which takes the pixel to full saturation. A negative setting is used as
+                // it is.
+                iGapValue2 = 65025.0 / iGapValue2 - 255.0;
             }
 
 
-            // Each channel moves away from or toward the lightness by factor / 255 of its
-            // distance. At -255 with no hue shift every channel lands exactly on fMiddleValue, so
-            // the pixel turns grey.
-            _iSaturationR += Convert.ToInt32((R - fMiddleValue) * iGapValue2 / 255);
-            _iSaturationG += Convert.ToInt32((G - fMiddleValue) * iGapValue2 / 255);
-            _iSaturationB += Convert.ToInt32((B - fMiddleValue) * iGapValue2 / 255);
+            // Each channel, hue-shifted or not, moves away from or toward the lightness by
+            // factor / 255 of its distance. At -255 every channel lands exactly on fMiddleValue,
+            // so the pixel turns grey.
+            _iSaturationR += Convert.ToInt32((_iSaturationR - fMiddleValue) * iGapValue2 / 255);
+            _iSaturationG += Convert.ToInt32((_iSaturationG - fMiddleValue) * iGapValue2 / 255);
+            _iSaturationB += Convert.ToInt32((_iSaturationB - fMiddleValue) * iGapValue2 / 255);
             CheckRVlaue();
             CheckGVlaue();
             CheckBVlaue();

@@ -87,7 +87,7 @@ namespace Face_Photo
                     p1 = p1 >> 8;
                     iA1 = p1;
 
-                    _iSaturationR = Convert.ToInt32((_iSaturationR + (255 - _iSaturationR) * 127 / 255));
+                    _iSaturationR = Convert.ToInt32((iB1 + (255 - iB1) * value / 255));
                     CheckRVlaue();
                     int p11 = iR1 | iG1 << 8 | _iSaturationR << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
@@ -112,6 +112,7 @@ namespace Face_Photo
                     c = ih * iW1 + iw;
                     int p1 = wbitmap.Pixels[c];
 
+                    _iSaturationB = p1 & 0xff;
                     p1 = p1 >> 8;
                     iR1 = p1 & 0xff;
                     p1 = p1 >> 8;
@@ -119,7 +120,7 @@ namespace Face_Photo
                     p1 = p1 >> 8;
                     iA1 = p1;
 
-                    _iSaturationB = Convert.ToInt32((_iSaturationB + (255 - _iSaturationB) * 127 / 255));
+                    _iSaturationB = Convert.ToInt32((_iSaturationB + (255 - _iSaturationB) * value / 255));
                     CheckBVlaue();
                     int p11 = _iSaturationB | iR1 << 8 | iG1 << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
@@ -146,12 +147,13 @@ namespace Face_Photo
 
                     iR1 = p1 & 0xff;
                     p1 = p1 >> 8;
+                    _iSaturationG = p1 & 0xff;
                     p1 = p1 >> 8;
                     iG1 = p1 & 0xff;
                     p1 = p1 >> 8;
                     iA1 = p1;
 
-                    _iSaturationG = Convert.ToInt32((_iSaturationG + (255 - _iSaturationG) * 7 / 255));
+                    _iSaturationG = Convert.ToInt32((_iSaturationG + (255 - _iSaturationG) * value / 255));
                     CheckGVlaue();
                     int p11 = iR1 | _iSaturationG << 8 | iG1 << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
@@ -162,7 +164,7 @@ namespace Face_Photo
 
         private void getSource(WriteableBitmap wbitmap)
         {
-            if (imageSource == null)
+            if (imageSource == null || imageSource.Source != wbitmap)
             {
                 imageSource = new Image();
                 imageSource.Source = wbitmap;

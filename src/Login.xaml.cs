@@ -54,6 +54,7 @@ namespace Face_Photo
             {
                 StreamReader sr = new StreamReader(e.Result);
                 String text = sr.ReadToEnd();
+                sr.Close();
                 if (text == "success")
                 {
                     WriterUserInfo();
@@ -88,7 +89,7 @@ namespace Face_Photo
                     {
                         MainPage rootVisual = (MainPage)Application.Current.RootVisual;
                         rootVisual.strUserName = strUserName;
-                        string strAllString = "UserName:" + strUserName + ";" + "Password:" + strUserPassword + ";";
+                        string strAllString = "UserName:" + strUserName + ";";
                         sw.WriteLine(strAllString);
                         sw.Close();
                         userStore.Dispose();
@@ -196,6 +197,7 @@ namespace Face_Photo
             {
                 StreamReader sr = new StreamReader(e.Result);
                 String text = sr.ReadToEnd();
+                sr.Close();
                 if (text == "success")
                 {
                     WriterUserInfo();

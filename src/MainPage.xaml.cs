@@ -545,10 +545,10 @@ namespace Face_Photo
         }
 
         /// <summary>
-        /// Resizes the frame from the dragged corner. Left and top handles move the frame by the
-        /// delta and shrink it by the same amount, keeping the opposite edges in place. Size is
-        /// clamped to at least 50 wide and 100 high. The start point is reset on every event, so
-        /// each delta is only that event's step.
+        /// Resizes the frame from the dragged corner; the rotate handle keeps its size. Left and
+        /// top handles move the frame by the delta and shrink it by the same amount, keeping the
+        /// opposite edges in place. Size is clamped to at least 50 wide and 100 high. The start
+        /// point is reset on every event, so each delta is only that event's step.
         /// </summary>
         void Circle_MouseMove(object sender, MouseEventArgs args)
         {
@@ -608,6 +608,11 @@ namespace Face_Photo
                     top = (double)ClipRectangle.GetValue(Canvas.TopProperty);
 
                     ClipRectangle.SetValue(Canvas.LeftProperty, left);
+                }
+                else if (_iClipRectangle == 5)
+                {
+                    width = ClipRectangle.LayoutRoot.Width;
+                    height = ClipRectangle.LayoutRoot.Height;
                 }
 
                 if (width < 50) width = 50;
@@ -718,9 +723,9 @@ namespace Face_Photo
                     {
                         // During the first cycle through the frames, i equals prevBitmaplist.Count
                         // before the add, so prevBitmaplist[i] below is the entry just added. Once
-                        // the cache holds more than iGifFrameCount entries, nothing more is added
-                        // and the step-back button is shown.
-                        if (prevBitmaplist.Count <= (Application.Current as App).App_CustomEx[0].iGifFrameCount)
+                        // the cache holds iGifFrameCount entries, nothing more is added and the
+                        // step-back button is shown.
+                        if (prevBitmaplist.Count < (Application.Current as App).App_CustomEx[0].iGifFrameCount)
                         {
                             GifFrameBitmap gifFrameBitmap = new GifFrameBitmap();
                             // Clone is required here. GeneratePreviewEffect draws into frame 0 and
@@ -845,6 +850,7 @@ namespace Face_Photo
             {
                 System.IO.StreamReader sr = new StreamReader(e.Result);
                 string strResult = sr.ReadToEnd();
+                sr.Close();
                 getTotalFace(strResult);
             }
         }
@@ -1423,6 +1429,7 @@ namespace Face_Photo
             btnPlus_Satur.IsEnabled = false;
             InitUndo2();
             _bIsAddClipPoint = false;
+            _bIsFlip = false;
             TooltipImage.Visibility = System.Windows.Visibility.Visible; 
         }
 
@@ -1650,9 +1657,10 @@ namespace Face_Photo
                         OutputWidth = (sender as FunctionSetWindow).iWidth;
                         OutputHeight = (sender as FunctionSetWindow).iHeight;
                     }
+                    Stream saveLocalFile = null;
                     try
                     {
-                        Stream saveLocalFile = dlg.OpenFile();
+                        saveLocalFile = dlg.OpenFile();
 
                         SrcImages.Clear();
 
@@ -1761,6 +1769,10 @@ namespace Face_Photo
                     }
                     catch (Exception ex)
                     {
+                        if (saveLocalFile != null)
+                        {
+                            saveLocalFile.Close();
+                        }
                         MessageBox.Show(ex.Message);
                     }
                 }
@@ -3038,8 +3050,8 @@ namespace Face_Photo
 
         /// <summary>
         /// The wait ends in one of three ways: ReadComplete already set the flag, the client went
-        /// idle, or 120 one-second ticks passed. In the last case the request is cancelled and the
-        /// spinner hidden.
+        /// idle, or 120 one-second ticks passed. In the last case the request is cancelled. In the
+        /// last two the spinner is hidden and the page buttons are enabled again.
         /// </summary>
         void timer_Tick(object sender, EventArgs args)
         {
@@ -3051,10 +3063,15 @@ namespace Face_Photo
             else if (!_webClient.IsBusy)
             {
                 // Once the client is idle, the request has completed or failed. The wait ends here
-                // even if decoding has not yet reported back.
+                // even if decoding has not yet reported back: the spinner goes and the page buttons
+                // follow ReadComplete's rule, which a failed download never reaches.
                 _webClient.CancelAsync();
                 _bIsStopDownloadThumbnail = true;
                 _iDownloadIntervalTimer = 0;
+                AnimationDownload.Visibility = Visibility.Collapsed;
+                AnimationScale.Stop();
+                btnPrev.IsEnabled = _iFaceIndex > _iCountEachPage;
+                btnNext.IsEnabled = _iFaceIndex < _iTotalFace;
             }
             
 
@@ -3066,6 +3083,8 @@ namespace Face_Photo
                 AnimationScale.Stop();
                 _bIsStopDownloadThumbnail = true;
                 _iDownloadIntervalTimer = 0;
+                btnPrev.IsEnabled = _iFaceIndex > _iCountEachPage;
+                btnNext.IsEnabled = _iFaceIndex < _iTotalFace;
                 (sender as DispatcherTimer).Stop() ;
             }
             _iDownloadIntervalTimer++;
@@ -3097,16 +3116,17 @@ namespace Face_Photo
         }
 
         /// <summary>
-        /// The first decoded frame serves both as wbitmap_Background, which is scanned for the face
-        /// area, and as _wbitmapface, the bitmap the cut-out is merged onto. The entry is marked
-        /// downloaded so its thumbnail stays opaque, and all face adjustments are reset.
+        /// A copy of the first decoded frame, which the preview loop draws over, serves both as
+        /// wbitmap_Background, which is scanned for the face area, and as _wbitmapface, the bitmap
+        /// the cut-out is merged onto. The entry is marked downloaded so its thumbnail stays
+        /// opaque, and all face adjustments are reset.
         /// </summary>
         private void ReadComplete(WriteableBitmap wbitmaptemp)
         {
             RightImageSourceWidth = wbitmaptemp.PixelWidth;
             RightImageSourceHeight = wbitmaptemp.PixelHeight;
-            wbitmap_Background = wbitmaptemp;
-            _wbitmapface = wbitmaptemp;
+            wbitmap_Background = wbitmaptemp.Clone();
+            _wbitmapface = wbitmap_Background;
             ImageCtrlList[_iCurDownloadFaceIndex % _iCountEachPage].Opacity = 1;
             DownloadFaceList[_iCurDownloadFaceIndex]._bIsDownload = true;
             

@@ -85,7 +85,7 @@ namespace Face_Photo
                 {
                     iHue -= 360;
                 }
-                int iSector = Convert.ToInt32(iHue / 60.0);
+                int iSector = iHue / 60;
                 int from_Lowbytes = iHue % 60;
                 if ((iSector & 0x0001) > 0)
                 {
@@ -146,11 +146,11 @@ namespace Face_Photo
             double iGapValue2 = _iSaturationValue;
             if (iGapValue2 > 0)
             {
-                iGapValue2 = 65025.0 / _iSaturationValue - 255.0;
+                iGapValue2 = 65025.0 / (iGapValue2 + fLightness >= 255.0 ? fLightness : 255.0 - iGapValue2) - 255.0;
             }
-            _iSaturationR = Clamp(_iSaturationR + Convert.ToInt32((R - fMiddleValue) * iGapValue2 / 255));
-            _iSaturationG = Clamp(_iSaturationG + Convert.ToInt32((G - fMiddleValue) * iGapValue2 / 255));
-            _iSaturationB = Clamp(_iSaturationB + Convert.ToInt32((B - fMiddleValue) * iGapValue2 / 255));
+            _iSaturationR = Clamp(_iSaturationR + Convert.ToInt32((_iSaturationR - fMiddleValue) * iGapValue2 / 255));
+            _iSaturationG = Clamp(_iSaturationG + Convert.ToInt32((_iSaturationG - fMiddleValue) * iGapValue2 / 255));
+            _iSaturationB = Clamp(_iSaturationB + Convert.ToInt32((_iSaturationB - fMiddleValue) * iGapValue2 / 255));
         }
 
         private static int Clamp(int value)

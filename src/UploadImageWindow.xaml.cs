@@ -87,8 +87,11 @@ namespace Face_Photo
             WebClient   client   =   new   WebClient();   
             client.OpenWriteCompleted   +=   delegate(object   sender,   OpenWriteCompletedEventArgs   e)   
             {   
+                if (e.Error == null)
+                {
                     PushData(data,e.Result);   
                 e.Result.Close();   
+                }
                 data.Close();   
             };   
             client.WriteStreamClosed +=   
@@ -100,6 +103,12 @@ namespace Face_Photo
          void   c_WriteStreamClosed(object   sender,   WriteStreamClosedEventArgs   args)   
         {   
             ((WebClient)sender).CancelAsync();
+            if (args.Error != null)
+            {
+                _Progressbartimer.Stop();
+                MessageBox.Show(args.Error.Message);
+                return;
+            }
             stackPanel1.Visibility = Visibility.Visible;
             _ProBarCurValue = progressBar1.Maximum;
             progressBar1.Value = _ProBarCurValue;

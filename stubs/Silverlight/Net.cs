@@ -24,10 +24,12 @@ namespace System.Net
     public class OpenWriteCompletedEventArgs : EventArgs
     {
         public Stream Result { get; internal set; }
+        public Exception Error { get; internal set; }
     }
 
     public class WriteStreamClosedEventArgs : EventArgs
     {
+        public Exception Error { get; internal set; }
     }
 
     public class DownloadProgressChangedEventArgs : EventArgs
@@ -149,9 +151,9 @@ namespace System.Net
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // The code reads no error of the upload; WriteStreamClosed is raised all the same.
+                    args.Error = ex;
                 }
                 dispatcher.BeginInvoke(delegate
                 {

@@ -143,6 +143,12 @@ namespace Face_Photo.Tests
                 Assert.True(Session.Argb(session.Get<WriteableBitmap>("_wbEffectBitmap"), 60, 5)[2] > 150);
                 int[] shown = Session.Argb(Shown(page.PhotoImage), 114, 70);
                 Assert.True(shown[1] > 150 && shown[2] > 150 && shown[3] < 100);
+
+                // A new photo starts unflipped, so Undo with no points leaves it as loaded.
+                SilverlightHost.NameNextFile(Photos.Write(session.Templates));
+                SilverlightHost.Click(page.SelectPhoto);
+                SilverlightHost.Click(page.BtnUndo);
+                Assert.True(Session.Argb(session.Get<WriteableBitmap>("_wbEffectBitmap"), 5, 50)[2] > 150);
             }
         }
     }

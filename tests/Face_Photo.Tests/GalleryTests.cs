@@ -87,22 +87,28 @@ namespace Face_Photo.Tests
                 SilverlightHost.Click(page.BtnNextStep);
                 Assert.Equal(Visibility.Visible, page.AdjustGrid.Visibility);
                 session.Until(delegate { return page.BtnPrevStep.Visibility == Visibility.Visible; });
-                Assert.Equal(5, session.Get<List<MainPage.GifFrameBitmap>>("prevBitmaplist").Count);
+                // One cached preview per frame.
+                Assert.Equal(4, session.Get<List<MainPage.GifFrameBitmap>>("prevBitmaplist").Count);
             }
         }
 
         [Fact]
         public void DownloadThatIsNotAGifYieldsNoFramesAndTheWaitEnds()
         {
-            using (Session session = Session.Start())
+            using (Session session = Session.Start(20))
             {
-                session.Until(delegate { return session.Page.image3.Source != null && session.Get<bool>("_bIsStopDownloadThumbnail"); });
+                session.Until(delegate { return session.Page.btnNext.IsEnabled; });
                 File.WriteAllText(Path.Combine(session.Templates, "giffaceoffmaker1.gif"), "not a gif");
                 SilverlightHost.MouseDown(session.Page.image1, new Point(5, 5), 2);
                 Assert.False(session.Get<bool>("_bIsStopDownloadThumbnail"));
+                Assert.False(session.Page.btnNext.IsEnabled);
                 session.Until(delegate { return session.Get<bool>("_bIsStopDownloadThumbnail"); });
                 SilverlightHost.RunFor(TimeSpan.FromMilliseconds(200));
                 Assert.Empty(session.App.App_CustomEx);
+                // The spinner goes and the page buttons come back.
+                Assert.Equal(Visibility.Collapsed, session.Page.AnimationDownload.Visibility);
+                Assert.True(session.Page.btnNext.IsEnabled);
+                Assert.False(session.Page.btnPrev.IsEnabled);
             }
         }
 

@@ -41,7 +41,8 @@ namespace Face_Photo.Tests
                 SilverlightHost.Click(login.OKButton);
                 session.Until(delegate { return !SilverlightHost.Windows.Contains(login); });
                 Assert.True(login.DialogResult);
-                Assert.Equal("UserName:alice;Password:secret;" + Environment.NewLine, Session.ReadStore("Data.txt"));
+                // The password is not stored.
+                Assert.Equal("UserName:alice;" + Environment.NewLine, Session.ReadStore("Data.txt"));
                 Assert.Equal("True" + Environment.NewLine, Session.ReadStore("LoginState.txt"));
                 Assert.Equal("alice", session.Page.strUserName);
                 Assert.Null(session.App.App_Logobitmap);
@@ -103,7 +104,7 @@ namespace Face_Photo.Tests
                 SilverlightHost.Click(login.btnSignUp);
                 session.Until(delegate { return login.MessageBoxEx.Text.Length > 0; });
                 Assert.Equal(session.App.strbinding.strSignupSuccess, login.MessageBoxEx.Text);
-                Assert.Equal("UserName:carol;Password:pw2;" + Environment.NewLine, Session.ReadStore("Data.txt"));
+                Assert.Equal("UserName:carol;" + Environment.NewLine, Session.ReadStore("Data.txt"));
                 Assert.True(session.App.App_LoginState);
                 Assert.Contains("carol\tpw2\tcarol@example.org", File.ReadAllText(Path.Combine(session.Data, "users.txt")));
                 SilverlightHost.MouseUp(login.MessageBoxEx, new Point(1, 1));

@@ -47,7 +47,7 @@ namespace Face_Photo.Tests
                 using (SKCodec codec = SKCodec.Create(file))
                 {
                     Assert.Equal(SKEncodedImageFormat.Gif, codec.EncodedFormat);
-                    Assert.Equal(3, codec.FrameCount);
+                    Assert.Equal(2, codec.FrameCount);
                     Assert.Equal(96, codec.Info.Width);
                     Assert.Equal(-1, codec.RepetitionCount);
                     Assert.Equal(100, codec.FrameInfo[1].Duration);
@@ -128,6 +128,19 @@ namespace Face_Photo.Tests
                 SilverlightHost.Click(upload.button1);
                 Assert.Equal(new string[] { url }, SilverlightHost.Navigations);
                 Assert.DoesNotContain(upload, SilverlightHost.Windows);
+
+                // When the gallery cannot store the upload, the failure is shown, not the link.
+                Directory.Delete(Path.Combine(session.Data, "galleries"), true);
+                File.WriteAllText(Path.Combine(session.Data, "galleries"), "");
+                settings = OpenSettings(session);
+                SilverlightHost.Click(settings.checkBox2);
+                SilverlightHost.NameNextFile(Path.Combine(session.Data, "up2.gif"));
+                SilverlightHost.Click(settings.OKButton);
+                upload = Assert.Single(Session.Windows<UploadImageWindow>());
+                session.Until(delegate { return SilverlightHost.Messages.Count > 0; });
+                Assert.Contains("500", SilverlightHost.Messages[0]);
+                Assert.False(upload.button1.IsEnabled);
+                Assert.Equal(Visibility.Collapsed, upload.stackPanel1.Visibility);
             }
         }
 
@@ -149,6 +162,27 @@ namespace Face_Photo.Tests
                 Assert.NotEqual(before, grey);
                 SilverlightHost.Click(adjust.button2);
                 Assert.Equal(0, adjust.SliderRGB.Value);
+                // One step up from zero saturation leaves the pixel about as it was.
+                SilverlightHost.Click(adjust.PlusSaturation);
+                int[] step = Session.Argb(adjust.getFinalBitmap(), 48, 44);
+                for (int channel = 1; channel < 4; channel++)
+                {
+                    Assert.InRange(step[channel], before[channel] - 1, before[channel] + 1);
+                }
+                SilverlightHost.Click(adjust.button2);
+                // A 40-degree hue turn keeps the red face in the red-to-yellow sector, and
+                // saturation -255 greys the turned colour.
+                adjust.SliderHue.Value = 40 / 255.0;
+                SilverlightHost.MouseUp(adjust.SliderHue, new Point(0, 0));
+                int[] turned = Session.Argb(adjust.getFinalBitmap(), 48, 44);
+                Assert.True(turned[1] > turned[2] && turned[2] > turned[3]);
+                adjust.SliderRGB.Value = -255;
+                SilverlightHost.MouseUp(adjust.SliderRGB, new Point(0, 0));
+                grey = Session.Argb(adjust.getFinalBitmap(), 48, 44);
+                Assert.Equal(grey[1], grey[2]);
+                Assert.Equal(grey[2], grey[3]);
+                SilverlightHost.Click(adjust.button2);
+                SilverlightHost.Click(adjust.button1);
                 // Brightness 51 moves each channel toward 255 by 51 / 255 of the gap.
                 adjust.SliderBright.Value = 51;
                 SilverlightHost.MouseUp(adjust.SliderBright, new Point(0, 0));

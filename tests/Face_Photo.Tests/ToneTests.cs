@@ -58,6 +58,36 @@ namespace Face_Photo.Tests
                 Assert.Equal(0, page.SaturationSlider.Value);
                 Assert.Equal(plain, FaceCentre(page));
 
+                // A 40-degree hue turn keeps the red face in the red-to-yellow sector, saturation
+                // -255 greys the turned colour, and a small positive saturation changes it hardly.
+                page.HueSlider.Value = 40;
+                SilverlightHost.MouseUp(page.HueSlider, new Point(0, 0));
+                int[] hued = FaceCentre(page);
+                Assert.True(hued[1] > hued[2] && hued[2] > hued[3]);
+                page.SaturationSlider.Value = -255;
+                SilverlightHost.MouseUp(page.SaturationSlider, new Point(0, 0));
+                grey = FaceCentre(page);
+                Assert.Equal(grey[1], grey[2]);
+                Assert.Equal(grey[2], grey[3]);
+                page.SaturationSlider.Value = 0.05;
+                SilverlightHost.MouseUp(page.SaturationSlider, new Point(0, 0));
+                int[] step = FaceCentre(page);
+                for (int channel = 1; channel < 4; channel++)
+                {
+                    Assert.InRange(step[channel], hued[channel] - 1, hued[channel] + 1);
+                }
+                SilverlightHost.Click(page.btnDefault);
+
+                // One EffectBitmap works on whichever bitmap it is given.
+                EffectBitmap effects = new EffectBitmap();
+                effects.getBrightnessEffect(session.Get<WriteableBitmap>("_wbClipBitmapNew"), 0);
+                WriteableBitmap other = new WriteableBitmap(4, 4);
+                for (int i = 0; i < other.Pixels.Length; i++)
+                {
+                    other.Pixels[i] = unchecked((int)0xFF336699);
+                }
+                Assert.Equal(other.Pixels, effects.getBrightnessEffect(other, 0).Pixels);
+
                 // Default enables the +/- buttons, which step the value by 0.05.
                 SilverlightHost.Click(page.btnMinus_Satur);
                 Assert.Equal(-0.05, page.SaturationSlider.Value, 3);
@@ -77,6 +107,12 @@ namespace Face_Photo.Tests
                 Circle frame = session.Get<Circle>("ClipRectangle");
                 double width = frame.LayoutRoot.Width;
                 double height = frame.LayoutRoot.Height;
+                // The rotate handle does not resize the frame.
+                SilverlightHost.MouseDown(frame.RotateEllipse, new Point(5, 5));
+                SilverlightHost.MouseMove(frame.RotateEllipse, new Point(30, 40));
+                SilverlightHost.MouseUp(frame.RotateEllipse, new Point(30, 40));
+                Assert.Equal(width, frame.LayoutRoot.Width);
+                Assert.Equal(height, frame.LayoutRoot.Height);
                 SilverlightHost.MouseDown(frame.RightBottom, new Point(5, 5));
                 SilverlightHost.MouseMove(frame.RightBottom, new Point(15, 25));
                 SilverlightHost.RunFor(TimeSpan.FromMilliseconds(50));
@@ -119,11 +155,16 @@ namespace Face_Photo.Tests
                 Assert.False(page.BrightnessSlider.IsEnabled);
                 Assert.Equal(Visibility.Collapsed, page.ClipImage2.Visibility);
 
-                SilverlightHost.Click(page.btnRedEffect);
-                int[] red = Session.Argb((WriteableBitmap)page.PhotoImage2.Source, 10, 10);
-                Assert.NotEqual(red[1], red[3]);
-                SilverlightHost.Click(page.btnGreenEffect);
-                SilverlightHost.Click(page.btnBlueEffect);
+                // Each colour moves its own channel of the merged picture toward 255 by
+                // EffectSlider.Value (100) / 255 of the gap and keeps the others.
+                Button[] buttons = new Button[] { page.btnRedEffect, page.btnGreenEffect, page.btnBlueEffect };
+                for (int channel = 1; channel < 4; channel++)
+                {
+                    SilverlightHost.Click(buttons[channel - 1]);
+                    int[] expected = Session.Argb(session.Get<WriteableBitmap>("_wbitmapFinal"), 10, 10);
+                    expected[channel] = Convert.ToInt32(expected[channel] + (255 - expected[channel]) * 100 / 255.0);
+                    Assert.Equal(expected, Session.Argb((WriteableBitmap)page.PhotoImage2.Source, 10, 10));
+                }
                 Assert.Equal(4, session.Get<int>("_iPhotoEffectIndex"));
             }
         }
