@@ -7,8 +7,8 @@ using Xunit;
 namespace Face_Photo.Tests
 {
     /// <summary>
-    /// Jobs 5 to 11: the photo, the outline, zoom, pan and flip, face tone, the frame, colour
-    /// effects and Merge.
+    /// The photo, the outline, zoom, pan and flip, face tone, the frame, colour effects and
+    /// Merge.
     /// </summary>
     public class FaceTests
     {

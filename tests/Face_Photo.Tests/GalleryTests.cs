@@ -9,7 +9,7 @@ using Xunit;
 namespace Face_Photo.Tests
 {
     /// <summary>
-    /// Jobs 2 to 4: the gallery, choosing a template and the step buttons.
+    /// The gallery, choosing a template and the step buttons.
     /// </summary>
     public class GalleryTests
     {

@@ -8,8 +8,7 @@ using Xunit;
 namespace Face_Photo.Tests
 {
     /// <summary>
-    /// Jobs 15 to 20: log in, sign up, the stored login, the UI language, error reports and the
-    /// Demo button.
+    /// Log in, sign up, the stored login, the UI language, error reports and the Demo button.
     /// </summary>
     public class LoginTests
     {

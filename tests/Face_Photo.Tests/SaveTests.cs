@@ -8,7 +8,7 @@ using Xunit;
 namespace Face_Photo.Tests
 {
     /// <summary>
-    /// Jobs 12 to 14: the Adjust window, saving the animated GIF and uploading it.
+    /// The Adjust window, saving the animated GIF and uploading it.
     /// </summary>
     public class SaveTests
     {

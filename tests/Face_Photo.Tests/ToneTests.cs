@@ -8,7 +8,7 @@ using Xunit;
 namespace Face_Photo.Tests
 {
     /// <summary>
-    /// Jobs 8 to 11: face tone, the frame, colour effects and Merge, and the rules they rest on.
+    /// Face tone, the frame, colour effects and Merge, and the rules they rest on.
     /// </summary>
     public class ToneTests
     {
