@@ -608,7 +608,7 @@ namespace Face_Photo
                     _iSaturationG += Convert.ToInt32(_iSaturationG * iLightOffset / 128);
                 }
 
-                CheckGVlaue();
+                CheckGValue();
 
                 // Moves the largest, middle and smallest values into the channel slots of the new
                 // sector; sectors 0 and 6 fall to default and keep the largest in _iSaturationR.
@@ -677,9 +677,9 @@ namespace Face_Photo
             _iSaturationR += Convert.ToInt32((_iSaturationR - fMiddleValue) * iGapValue2 / 255);
             _iSaturationG += Convert.ToInt32((_iSaturationG - fMiddleValue) * iGapValue2 / 255);
             _iSaturationB += Convert.ToInt32((_iSaturationB - fMiddleValue) * iGapValue2 / 255);
-            CheckRVlaue();
-            CheckGVlaue();
-            CheckBVlaue();
+            CheckRValue();
+            CheckGValue();
+            CheckBValue();
         }
         private void setBright(int R, int G, int B)
         {
@@ -703,16 +703,16 @@ namespace Face_Photo
                 _iSaturationB = Convert.ToInt32(_iSaturationB + (_iSaturationB * _iBrightnessValue / 255.0));
 
             }
-            CheckRVlaue();
-            CheckGVlaue();
-            CheckBVlaue();
+            CheckRValue();
+            CheckGValue();
+            CheckBValue();
         }
 
         /// <summary>
         /// Clamping keeps each channel in 0..255 so the shifts in the repacking cannot spill into a
         /// neighbouring byte.
         /// </summary>
-        private void CheckRVlaue()
+        private void CheckRValue()
         {
             if (_iSaturationR > 255)
             {
@@ -723,7 +723,7 @@ namespace Face_Photo
                 _iSaturationR = 0;
             }
         }
-        private void CheckGVlaue()
+        private void CheckGValue()
         {
             if (_iSaturationG > 255)
             {
@@ -735,7 +735,7 @@ namespace Face_Photo
             }
         }
 
-        private void CheckBVlaue()
+        private void CheckBValue()
         {
             if (_iSaturationB > 255)
             {
@@ -830,7 +830,7 @@ namespace Face_Photo
         /// Needs getBlurBitmap to have run on the current composite; each listed pixel is replaced
         /// by its blurred value.
         /// </summary>
-        private void setBlurPiexl(int iLeft, int iTop)
+        private void setBlurPixel(int iLeft, int iTop)
         {
             int length = blurPositionList.Count;
             for (int k = 0; k < length; k++)

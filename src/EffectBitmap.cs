@@ -88,7 +88,7 @@ namespace Face_Photo
                     iA1 = p1;
 
                     _iSaturationR = Convert.ToInt32((iB1 + (255 - iB1) * value / 255));
-                    CheckRVlaue();
+                    CheckRValue();
                     int p11 = iR1 | iG1 << 8 | _iSaturationR << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
                 }
@@ -121,7 +121,7 @@ namespace Face_Photo
                     iA1 = p1;
 
                     _iSaturationB = Convert.ToInt32((_iSaturationB + (255 - _iSaturationB) * value / 255));
-                    CheckBVlaue();
+                    CheckBValue();
                     int p11 = _iSaturationB | iR1 << 8 | iG1 << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
                 }
@@ -154,7 +154,7 @@ namespace Face_Photo
                     iA1 = p1;
 
                     _iSaturationG = Convert.ToInt32((_iSaturationG + (255 - _iSaturationG) * value / 255));
-                    CheckGVlaue();
+                    CheckGValue();
                     int p11 = iR1 | _iSaturationG << 8 | iG1 << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
                 }
@@ -175,7 +175,7 @@ namespace Face_Photo
         {
         }
 
-        private void CheckRVlaue()
+        private void CheckRValue()
         {
             if (_iSaturationR > 255)
             {
@@ -187,7 +187,7 @@ namespace Face_Photo
             }
         }
 
-        private void CheckGVlaue()
+        private void CheckGValue()
         {
             if (_iSaturationG > 255)
             {
@@ -199,7 +199,7 @@ namespace Face_Photo
             }
         }
 
-        private void CheckBVlaue()
+        private void CheckBValue()
         {
             if (_iSaturationB > 255)
             {

@@ -86,8 +86,8 @@ namespace Face_Photo
         List<GifFrameBitmap> prevBitmaplist = new List<GifFrameBitmap>();
         private bool _bIsFirstLoadImage = true;
         private int _iFaceIndex;
-        private bool _bIsStatrDownloadThumbanil;
-        private bool _bIsStatrReadTotalFace;
+        private bool _bIsStartDownloadThumbnail;
+        private bool _bIsStartReadTotalFace;
         private string _strTitle = "";
         List<string> facenamelist = new List<string>(); 
         List<string> bigfacenamelist = new List<string>();
@@ -191,7 +191,7 @@ namespace Face_Photo
         /// <summary>
         /// -1 none, 1 brightness, 2 contrast, 3 gamma; only one applies at a time.
         /// </summary>
-        private int _iEffecIndex = -1;
+        private int _iEffectIndex = -1;
         /// <summary>
         /// -1 none, 1 gray, 2 red, 3 green, 4 blue.
         /// </summary>
@@ -672,7 +672,7 @@ namespace Face_Photo
         {
           downthumbnailtimer.Stop();
           webClientdownloadthumbnail.CancelAsync();
-          _bIsStatrDownloadThumbanil = true;
+          _bIsStartDownloadThumbnail = true;
 
         }
 
@@ -681,17 +681,17 @@ namespace Face_Photo
 
             // Each Rendering callback acts as the polling loop for the gallery. A flag set
             // elsewhere starts exactly one request here and is cleared at once.
-            if (_bIsStatrReadTotalFace)
+            if (_bIsStartReadTotalFace)
             {
                 WebClient webClient = new WebClient();
                 webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClientdownload_OpenReadCompleted);
                 webClient.OpenReadAsync(new Uri("http://www.gifface-host.example/testing/giffaceoffmaker/totalgifface.txt", UriKind.Absolute));
-                _bIsStatrReadTotalFace = false;
+                _bIsStartReadTotalFace = false;
             }
 
             // Thumbnails load one at a time: the completed handler raises the flag again for the
             // next index. The 10-second timer started here covers a request that never completes.
-            if (_iTotalFace != 0 && _bIsStatrDownloadThumbanil)
+            if (_iTotalFace != 0 && _bIsStartDownloadThumbnail)
             {
                 btnPrev.IsEnabled = false;
                 btnNext.IsEnabled = false;
@@ -699,7 +699,7 @@ namespace Face_Photo
                 webClientdownloadthumbnail.OpenReadCompleted += new OpenReadCompletedEventHandler(webClientdownloadthumbnail_OpenReadCompleted);
                 webClientdownloadthumbnail.OpenReadAsync(new Uri("http://www.gifface-host.example/testing/giffaceoffmaker_png/" + facenamelist[_iFaceIndex], UriKind.Absolute));
 
-                _bIsStatrDownloadThumbanil = false;
+                _bIsStartDownloadThumbnail = false;
                 downthumbnailtimer.Start();
             }
 
@@ -801,7 +801,7 @@ namespace Face_Photo
                     if (_iFaceIndex > _iTotalFace - 1)
                     {
                         _bIsStopDownloadThumbnail = true;
-                        _bIsStatrDownloadThumbanil = false;
+                        _bIsStartDownloadThumbnail = false;
                         btnPrev.IsEnabled = true;
                         btnNext.IsEnabled = false;
                     }
@@ -810,7 +810,7 @@ namespace Face_Photo
                          if (_iFaceIndex % _iCountEachPage == 0)
                          {
                              _bIsStopDownloadThumbnail = true;
-                             _bIsStatrDownloadThumbanil = false;
+                             _bIsStartDownloadThumbnail = false;
                              // _iFaceIndex now points one past the page just filled. A value above
                              // 18 means an earlier page exists; exactly 18 means the first page is
                              // showing.
@@ -827,7 +827,7 @@ namespace Face_Photo
                          else
                          {
                              _bIsStopDownloadThumbnail = false;
-                             _bIsStatrDownloadThumbanil = true;
+                             _bIsStartDownloadThumbnail = true;
 
                          }
                      }
@@ -880,7 +880,7 @@ namespace Face_Photo
                         ds._iCurrentIndex = i - 1;
                         DownloadFaceList.Add(ds);
                     }
-                    _bIsStatrDownloadThumbanil = true;
+                    _bIsStartDownloadThumbnail = true;
 
                 }
             }
@@ -1447,7 +1447,7 @@ namespace Face_Photo
             hueValue = 0;
             SaturValue = 0;
             SaturationSlider.IsEnabled = false;
-            _iEffecIndex = -1;
+            _iEffectIndex = -1;
             SliderState(false);
             _iPhotoEffectIndex = -1;
             _bClickEffect = false;
@@ -2075,7 +2075,7 @@ namespace Face_Photo
             _wbClipBitmapNew = null;
             _wbClipBitmapNew = getClipBitmap();
             WriteableBitmap wbitmaptemp = _wbClipBitmapNew;
-            if (_iEffecIndex == -1)
+            if (_iEffectIndex == -1)
             {
                 if (wbitmaptemp != null)
                 {
@@ -2105,15 +2105,15 @@ namespace Face_Photo
                 {
                     EffectBitmap eb = new EffectBitmap();
                     WriteableBitmap wbitmapEffect = null;
-                    if (_iEffecIndex == 1)
+                    if (_iEffectIndex == 1)
                     {
                         wbitmapEffect = eb.getBrightnessEffect(wbitmaptemp, (int)(BrightnessValue));
                     }
-                    else if (_iEffecIndex == 2)
+                    else if (_iEffectIndex == 2)
                     {
                         wbitmapEffect = eb.getContrastEffect(wbitmaptemp, (int)(ContrastValue));
                     }
-                    else if (_iEffecIndex == 3)
+                    else if (_iEffectIndex == 3)
                     {
                         wbitmapEffect = eb.getGammaEffect(wbitmaptemp, GammaValue);
                     }
@@ -2218,7 +2218,7 @@ namespace Face_Photo
         /// 256 px wide gives RightWidthRatio 2, so ClipImage2 at left 40 with width 60 is drawn at
         /// x 80, 120 px wide. Stretch.Uniform keeps the cut-out's aspect ratio inside that box.
         /// </summary>
-        private void getFacePostition()
+        private void getFacePosition()
         {
             //计算裁剪后的图片尺寸
             Image image = new Image();
@@ -2268,7 +2268,7 @@ namespace Face_Photo
                 _wbitmapFinal.Invalidate(); 
                 blurPositionList.Clear();
                 _iPosIndex = 0;
-                 getFacePostition();
+                 getFacePosition();
                
                 _bIsMerger = true;
                 _bIsMergerFinalBitmap = true;
@@ -2315,7 +2315,7 @@ namespace Face_Photo
         }
          
 
-        private void setBlurPiexl(int iLeft, int iTop)
+        private void setBlurPixel(int iLeft, int iTop)
         {
             int count = blurPositionList.Count;
             for (int i = 0; i < count; i++)
@@ -2676,7 +2676,7 @@ namespace Face_Photo
                 {
                     ImageCtrlList[i].Source = null;
                 }
-                _bIsStatrDownloadThumbanil = true;
+                _bIsStartDownloadThumbnail = true;
             }
         }
 
@@ -2826,7 +2826,7 @@ namespace Face_Photo
             btnPlus_Hue.IsEnabled = false;
             btnMinus_Satur.IsEnabled = false;
             btnPlus_Satur.IsEnabled = false;
-            _iEffecIndex = -1;
+            _iEffectIndex = -1;
             _bClickEffect = false;
             _iPhotoEffectIndex = -1;
             _bIsAddClipPoint = false;
@@ -2967,7 +2967,7 @@ namespace Face_Photo
                     break;
                 }
             }
-            _bIsStatrReadTotalFace = true;
+            _bIsStartReadTotalFace = true;
         }
 
         void adver_Closed(object sender, EventArgs args)
@@ -3522,7 +3522,7 @@ namespace Face_Photo
             hueValue = 0;
             HueSlider.Value = 0;
             RotatePhotoSlider.Value = 0;
-            _iEffecIndex = -1;
+            _iEffectIndex = -1;
             _iPhotoEffectIndex = -1;
             _bClickEffect = false;
             if(_wbitmapface!=null)
@@ -3533,7 +3533,7 @@ namespace Face_Photo
         }
 
         /// <summary>
-        /// Brightness, contrast and gamma do not stack. The slider released last sets _iEffecIndex,
+        /// Brightness, contrast and gamma do not stack. The slider released last sets _iEffectIndex,
         /// and only that effect is applied to the raw cut-out. Releasing the saturation or hue
         /// slider reapplies the current tone effect, then reads both sliders and applies them if
         /// either is non-zero. _ImageTemp keeps the unrotated result for later rotations.
@@ -3546,30 +3546,30 @@ namespace Face_Photo
             WriteableBitmap wbitmapEffect = _wbClipBitmapNew;
             if (sender as Slider == BrightnessSlider)
             {
-                _iEffecIndex = 1;
+                _iEffectIndex = 1;
                 wbitmapEffect = eb.getBrightnessEffect(_wbClipBitmapNew, (int)(BrightnessValue));
             }
             else if (sender as Slider == ContrastSlider)
             {
-                _iEffecIndex = 2;
+                _iEffectIndex = 2;
                 wbitmapEffect = eb.getContrastEffect(_wbClipBitmapNew, (int)(ContrastValue));
             }
             else if (sender as Slider == GammaSlider)
             {
-                _iEffecIndex = 3;
+                _iEffectIndex = 3;
                 wbitmapEffect = eb.getGammaEffect(_wbClipBitmapNew, GammaValue);
             }
-            else if (_iEffecIndex != -1)
+            else if (_iEffectIndex != -1)
             {
-                if (_iEffecIndex == 1)
+                if (_iEffectIndex == 1)
                 {
                     wbitmapEffect = eb.getBrightnessEffect(_wbClipBitmapNew, (int)(BrightnessValue));
                 }
-                else if (_iEffecIndex == 2)
+                else if (_iEffectIndex == 2)
                 {
                     wbitmapEffect = eb.getContrastEffect(_wbClipBitmapNew, (int)(ContrastValue));
                 }
-                else if (_iEffecIndex == 3)
+                else if (_iEffectIndex == 3)
                 {
                     wbitmapEffect = eb.getGammaEffect(_wbClipBitmapNew, GammaValue);
                 }
@@ -3673,9 +3673,9 @@ namespace Face_Photo
         {
             if (!_bIsUse) return;
             if (ClipImage2.Source == null) { return; }
-             WriteableBitmap wirteblebitamp=null;
+             WriteableBitmap finalClipBitmap=null;
 
-             wirteblebitamp = getFinalClipBitmap();
+             finalClipBitmap = getFinalClipBitmap();
             if(!_bIsMergerFinal ){
                 MergerBitmap();
                 TooltipStackPanel.Visibility = System.Windows.Visibility.Collapsed;
@@ -3689,8 +3689,8 @@ namespace Face_Photo
             {
                 ptr[i] = blurPositionList[i].position;
             }
-            if (wirteblebitamp == null) { return; }
-            getFacePostition();
+            if (finalClipBitmap == null) { return; }
+            getFacePosition();
             Adjust adjustingWindow = new Adjust(_wbitmapface, ClipImage2.Source as WriteableBitmap, (int)rect_left, (int)rect_top, (int)rect_Width, (int)rect_Height, ptr);
             adjustingWindow.Show();
             adjustingWindow.Closed += new EventHandler(adjust_Closed);
@@ -3785,11 +3785,11 @@ namespace Face_Photo
         {
             int iLeft = 0;
             int iTop = 0;
-            WriteableBitmap wirteblebitamp = null;
+            WriteableBitmap finalClipBitmap = null;
               _bIsMergerFinalBitmap = true;
                 iLeft = Convert.ToInt32(_rectScan.Width );
                 iTop = Convert.ToInt32(_rectScan.Height );
-                wirteblebitamp = new WriteableBitmap(iLeft, iTop);
+                finalClipBitmap = new WriteableBitmap(iLeft, iTop);
 
 
                 Point offsetvalue=getOffsetValue();
@@ -3799,11 +3799,11 @@ namespace Face_Photo
                 trans.Y = offsetvalue.Y-RightHeightRatio;
 
                 setClipImagePosition2();
-                wirteblebitamp.Render(RightCanvas2, trans);
-                wirteblebitamp.Invalidate();
+                finalClipBitmap.Render(RightCanvas2, trans);
+                finalClipBitmap.Invalidate();
                  
                 SetClipImagePosition();
-                return wirteblebitamp;
+                return finalClipBitmap;
            
         }
          
@@ -3926,7 +3926,7 @@ namespace Face_Photo
         /// </summary>
         private void BtnPrevStep_Click(object sender, RoutedEventArgs e)
         {
-            if (!_bIsStopDownloadThumbnail||_bIsStatrDownloadThumbanil )
+            if (!_bIsStopDownloadThumbnail||_bIsStartDownloadThumbnail )
             { 
                 return;
             }
@@ -3946,7 +3946,7 @@ namespace Face_Photo
         private void BtnNextStep_Click(object sender, RoutedEventArgs e)
         {
             
-            if (!_bIsStopDownloadThumbnail || _bIsStatrDownloadThumbanil)
+            if (!_bIsStopDownloadThumbnail || _bIsStartDownloadThumbnail)
             {
                 string message1 = (Application.Current as App).strbinding.strWaitDownloadBg;
                 MessageBox.Show(message1);
@@ -4082,19 +4082,19 @@ namespace Face_Photo
         {
             EffectBitmap eb = new EffectBitmap();
             WriteableBitmap wbitmapEffect = null;
-            if (_iEffecIndex == 1)
+            if (_iEffectIndex == 1)
             {
                 wbitmapEffect = eb.getBrightnessEffect(_wbClipBitmapNew, (int)(BrightnessValue));
             }
-            else if (_iEffecIndex == 2)
+            else if (_iEffectIndex == 2)
             {
                 wbitmapEffect = eb.getContrastEffect(_wbClipBitmapNew, (int)(ContrastValue));
             }
-            else if (_iEffecIndex == 3)
+            else if (_iEffectIndex == 3)
             {
                 wbitmapEffect = eb.getGammaEffect(_wbClipBitmapNew, GammaValue);
             }
-            else if (_iEffecIndex == -1)
+            else if (_iEffectIndex == -1)
             {
                 wbitmapEffect = _wbClipBitmapNew;
             }

@@ -118,7 +118,7 @@ namespace Face_Photo.Tests
             using (Session session = Session.Start())
             {
                 MainPage page = session.Page;
-                session.Until(delegate { return session.Get<bool>("_bIsStatrDownloadThumbanil") || page.image1.Source != null; });
+                session.Until(delegate { return session.Get<bool>("_bIsStartDownloadThumbnail") || page.image1.Source != null; });
                 SilverlightHost.Click(page.BtnNextStep);
                 session.Until(delegate { return page.image3.Source != null; });
                 SilverlightHost.Click(page.BtnNextStep);
