@@ -136,17 +136,17 @@ namespace Face_Photo
                     //得到Bitmap各个点的像素值
                     int pixelNum = i * width + j;
                     int color_tmp = wbitmap3.Pixels[pixelNum];
-                    int R = color_tmp & 0xFF;
+                    int B = color_tmp & 0xFF;
                     color_tmp >>= 8;
                     int G = color_tmp & 0xFF;
                     color_tmp >>= 8;
-                    int B = color_tmp & 0xFF;
+                    int R = color_tmp & 0xFF;
                     color_tmp >>= 8;
 
-                    R = (int)(B * 0.7);
-                    G = (int)(B * 0.7);
+                    B = (int)(R * 0.7);
+                    G = (int)(R * 0.7);
 
-                    int newColor = R | (G << 8) | (B << 16) | (0xFF << 24);
+                    int newColor = B | (G << 8) | (R << 16) | (0xFF << 24);
                     wbBg.Pixels[pixelNum] = newColor;
 
                 }
@@ -168,17 +168,17 @@ namespace Face_Photo
                     //得到Bitmap各个点的像素值
                     int pixelNum = i * width + j;
                     int color_tmp = wbitmap3.Pixels[pixelNum];
-                    int R = color_tmp & 0xFF;
+                    int B = color_tmp & 0xFF;
                     color_tmp >>= 8;
                     int G = color_tmp & 0xFF;
                     color_tmp >>= 8;
-                    int B = color_tmp & 0xFF;
+                    int R = color_tmp & 0xFF;
                     color_tmp >>= 8;
 
                     B = Convert.ToInt32(G * 0.7);
                     R = Convert.ToInt32(G * 0.7);
 
-                    int newColor = R | (G << 8) | (B << 16) | (0xFF << 24);
+                    int newColor = B | (G << 8) | (R << 16) | (0xFF << 24);
                     wbBg.Pixels[pixelNum] = newColor;
 
                 }
@@ -200,17 +200,17 @@ namespace Face_Photo
                     //得到Bitmap各个点的像素值
                     int pixelNum = i * width + j;
                     int color_tmp = wbitmap3.Pixels[pixelNum];
-                    int R = color_tmp & 0xFF;
+                    int B = color_tmp & 0xFF;
                     color_tmp >>= 8;
                     int G = color_tmp & 0xFF;
                     color_tmp >>= 8;
-                    int B = color_tmp & 0xFF;
+                    int R = color_tmp & 0xFF;
                     color_tmp >>= 8;
 
-                    B = Convert.ToInt32(0.7 * R);
-                    G = Convert.ToInt32(0.7 * R);
+                    R = Convert.ToInt32(0.7 * B);
+                    G = Convert.ToInt32(0.7 * B);
 
-                    int newColor = R | (G << 8) | (B << 16) | (0xFF << 24);
+                    int newColor = B | (G << 8) | (R << 16) | (0xFF << 24);
                     wbBg.Pixels[pixelNum] = newColor;
 
                 }
@@ -237,26 +237,26 @@ namespace Face_Photo
                     //得到Bitmap各个点的像素值
                     int pixelNum = i * width + j;
                     int color_tmp = wbitmap3.Pixels[pixelNum];
-                    int R = color_tmp & 0xFF;
+                    int B = color_tmp & 0xFF;
                     color_tmp >>= 8;
                     int G = color_tmp & 0xFF;
                     color_tmp >>= 8;
-                    int B = color_tmp & 0xFF;
+                    int R = color_tmp & 0xFF;
                     color_tmp >>= 8;
 
-                    B =Convert.ToInt32( B *(value /100.0));
-                    if (B > 255)
+                    R =Convert.ToInt32( R *(value /100.0));
+                    if (R > 255)
                     {
-                        B = 255;
+                        R = 255;
                     }
-                    if (B < 0)
+                    if (R < 0)
                     {
-                        B = 0;
+                        R = 0;
                     }
-                    R = (int)(B * 0.7);
-                    G = (int)(B * 0.7);
+                    B = (int)(R * 0.7);
+                    G = (int)(R * 0.7);
 
-                    int newColor = R | (G << 8) | (B << 16) | (0xFF << 24);
+                    int newColor = B | (G << 8) | (R << 16) | (0xFF << 24);
                     wbfg.Pixels[pixelNum] = newColor;
 
                 }
@@ -279,11 +279,11 @@ namespace Face_Photo
                     //得到Bitmap各个点的像素值
                     int pixelNum = i * width + j;
                     int color_tmp = wbitmap3.Pixels[pixelNum];
-                    int R = color_tmp & 0xFF;
+                    int B = color_tmp & 0xFF;
                     color_tmp >>= 8;
                     int G = color_tmp & 0xFF;
                     color_tmp >>= 8;
-                    int B = color_tmp & 0xFF;
+                    int R = color_tmp & 0xFF;
                     color_tmp >>= 8;
 
                     G = Convert.ToInt32(G*(value/100.0));
@@ -298,7 +298,7 @@ namespace Face_Photo
                     R = (int)(G * 0.7);
                     B = (int)(G * 0.7);
 
-                    int newColor = R | (G << 8) | (B << 16) | (0xFF << 24);
+                    int newColor = B | (G << 8) | (R << 16) | (0xFF << 24);
                     wbfg.Pixels[pixelNum] = newColor;
 
                 }
@@ -321,26 +321,26 @@ namespace Face_Photo
                     //得到Bitmap各个点的像素值
                     int pixelNum = i * width + j;
                     int color_tmp = wbitmap3.Pixels[pixelNum];
-                    int R = color_tmp & 0xFF;
+                    int B = color_tmp & 0xFF;
                     color_tmp >>= 8;
                     int G = color_tmp & 0xFF;
                     color_tmp >>= 8;
-                    int B = color_tmp & 0xFF;
+                    int R = color_tmp & 0xFF;
                     color_tmp >>= 8;
 
-                    R = Convert.ToInt32(R * (value / 100.0));
-                    if (R > 255)
+                    B = Convert.ToInt32(B * (value / 100.0));
+                    if (B > 255)
                     {
-                        R = 255;
+                        B = 255;
                     }
-                    if (R < 0)
+                    if (B < 0)
                     {
-                        R = 0;
+                        B = 0;
                     }
-                    B = (int)(0.7 * R);
-                    G = (int)(0.7 * R);
+                    R = (int)(0.7 * B);
+                    G = (int)(0.7 * B);
 
-                    int newColor = R | (G << 8) | (B << 16) | (0xFF << 24);
+                    int newColor = B | (G << 8) | (R << 16) | (0xFF << 24);
                     wbfg.Pixels[pixelNum] = newColor;
 
                 }
@@ -472,14 +472,11 @@ namespace Face_Photo
 
                         int pixelNum1 = i * width + j;
                         int color_tmp = wbitmap2.Pixels[pixelNum1];
-                        // The low byte is named r here, but it is passed as the B argument and
-                        // written back to the low byte, so each channel keeps its position;
-                        // _iSaturationR always lands in bits 16-23.
-                        int r = color_tmp & 0xFF;
+                        int b = color_tmp & 0xFF;
                         color_tmp >>= 8;
                         int g = color_tmp & 0xFF;
                         color_tmp >>= 8;
-                        int b = color_tmp & 0xFF;
+                        int r = color_tmp & 0xFF;
                         color_tmp >>= 8;
                         // Shifting a negative int is arithmetic, so an alpha byte of 128 or more
                         // leaves A negative (255 gives -1). A << 24 in the repacking keeps only
@@ -496,7 +493,7 @@ namespace Face_Photo
                         // first and brightness is applied to its result.
                         if (SliderRGB.Value > 0 && SliderBright.Value != 0)
                         {
-                             setBright(b,g,r);
+                             setBright(r,g,b);
                              iLeftTop2 = 0;
                         }
                         if (iLeftTop2 == 0)
@@ -505,7 +502,7 @@ namespace Face_Photo
                         }
                         else
                         {
-                          setSaturation(b,g,r);
+                          setSaturation(r,g,b);
                         }                   
                         if (SliderBright.Value != 0 && SliderRGB.Value <= 0)
                         {
@@ -1055,11 +1052,11 @@ namespace Face_Photo
                     //得到Bitmap各个点的像素值
                     int pixelNum = i * width + j;
                     int color_tmp = bitmaptemp.Pixels[pixelNum];
-                    int R = color_tmp & 0xFF;
+                    int B = color_tmp & 0xFF;
                     color_tmp >>= 8;
                     int G = color_tmp & 0xFF;
                     color_tmp >>= 8;
-                    int B = color_tmp & 0xFF;
+                    int R = color_tmp & 0xFF;
                     color_tmp >>= 8;
 
                     if (pixelNum == PixelAlphaValueList[k])
@@ -1074,7 +1071,7 @@ namespace Face_Photo
                     }
                     else
                     {
-                        int newColor = R | (G << 8) | (B << 16) | (0xFF << 24);
+                        int newColor = B | (G << 8) | (R << 16) | (0xFF << 24);
                         newbitmaptemp.Pixels[pixelNum] = newColor;
                     }
 

@@ -79,17 +79,17 @@ namespace Face_Photo
                     c = ih * iW1 + iw;
                     int p1 = wbitmap.Pixels[c];
 
-                    iR1 = p1 & 0xff;
+                    iB1 = p1 & 0xff;
                     p1 = p1 >> 8;
                     iG1 = p1 & 0xff;
                     p1 = p1 >> 8;
-                    iB1 = p1 & 0xff;
+                    iR1 = p1 & 0xff;
                     p1 = p1 >> 8;
                     iA1 = p1;
 
-                    _iSaturationR = Convert.ToInt32((iB1 + (255 - iB1) * value / 255));
+                    _iSaturationR = Convert.ToInt32((iR1 + (255 - iR1) * value / 255));
                     CheckRValue();
-                    int p11 = iR1 | iG1 << 8 | _iSaturationR << 16 | iA1 << 24;
+                    int p11 = iB1 | iG1 << 8 | _iSaturationR << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
                 }
             btemp.Invalidate();
@@ -114,15 +114,15 @@ namespace Face_Photo
 
                     _iSaturationB = p1 & 0xff;
                     p1 = p1 >> 8;
-                    iR1 = p1 & 0xff;
-                    p1 = p1 >> 8;
                     iG1 = p1 & 0xff;
+                    p1 = p1 >> 8;
+                    iR1 = p1 & 0xff;
                     p1 = p1 >> 8;
                     iA1 = p1;
 
                     _iSaturationB = Convert.ToInt32((_iSaturationB + (255 - _iSaturationB) * value / 255));
                     CheckBValue();
-                    int p11 = _iSaturationB | iR1 << 8 | iG1 << 16 | iA1 << 24;
+                    int p11 = _iSaturationB | iG1 << 8 | iR1 << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
                 }
             btemp.Invalidate();
@@ -137,7 +137,7 @@ namespace Face_Photo
 
             int iW1 = ((BitmapSource)wbitmap).PixelWidth;
             int iH1 = ((BitmapSource)wbitmap).PixelHeight;
-            int iR1, iG1, iA1, c;
+            int iR1, iB1, iA1, c;
 
             for (int ih = 0; ih < iH1; ih++)
                 for (int iw = 0; iw < iW1; iw++)
@@ -145,17 +145,17 @@ namespace Face_Photo
                     c = ih * iW1 + iw;
                     int p1 = wbitmap.Pixels[c];
 
-                    iR1 = p1 & 0xff;
+                    iB1 = p1 & 0xff;
                     p1 = p1 >> 8;
                     _iSaturationG = p1 & 0xff;
                     p1 = p1 >> 8;
-                    iG1 = p1 & 0xff;
+                    iR1 = p1 & 0xff;
                     p1 = p1 >> 8;
                     iA1 = p1;
 
                     _iSaturationG = Convert.ToInt32((_iSaturationG + (255 - _iSaturationG) * value / 255));
                     CheckGValue();
-                    int p11 = iR1 | _iSaturationG << 8 | iG1 << 16 | iA1 << 24;
+                    int p11 = iB1 | _iSaturationG << 8 | iR1 << 16 | iA1 << 24;
                     btemp.Pixels[c] = p11;
                 }
             btemp.Invalidate();
