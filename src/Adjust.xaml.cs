@@ -463,7 +463,7 @@ namespace Face_Photo
                 int height = wbitmap2.PixelHeight;
                 wbfinal = new WriteableBitmap(width, height);
 
-                int iLeftTop2 = -1;
+                int iBrightApplied = -1;
 
                 for (int i = 0; i < height; i++)
                 {
@@ -485,7 +485,7 @@ namespace Face_Photo
 
                         // Per-pixel flag meaning setBright has already filled the _iSaturation
                         // fields for this pixel.
-                        iLeftTop2 = -1;
+                        iBrightApplied = -1;
 
                         // The order of steps depends on the signs. With positive saturation and a
                         // brightness change, brightness goes first and saturation works on the
@@ -494,9 +494,9 @@ namespace Face_Photo
                         if (SliderRGB.Value > 0 && SliderBright.Value != 0)
                         {
                              setBright(r,g,b);
-                             iLeftTop2 = 0;
+                             iBrightApplied = 0;
                         }
-                        if (iLeftTop2 == 0)
+                        if (iBrightApplied == 0)
                         {
                           setSaturation(_iSaturationR, _iSaturationG, _iSaturationB);
                         }
@@ -580,12 +580,12 @@ namespace Face_Photo
                     iHue -= 360;
                 }
 
-                int	iLeftTop2 = iHue / 60;
+                int	iSector = iHue / 60;
                 // from_Lowbytes is the position inside the 60-degree sector, and odd sectors count
                 // it down. It is then scaled from 0..60 to 0..255 with rounding, so 30 becomes
                 // 128.
                 int	from_Lowbytes = Convert.ToInt32(iHue) % 60;
-                if ((iLeftTop2 & 0x0001) > 0)
+                if ((iSector & 0x0001) > 0)
                 {
                     from_Lowbytes = 60 - from_Lowbytes;
                 }
@@ -609,7 +609,7 @@ namespace Face_Photo
 
                 // Moves the largest, middle and smallest values into the channel slots of the new
                 // sector; sectors 0 and 6 fall to default and keep the largest in _iSaturationR.
-                switch (iLeftTop2)
+                switch (iSector)
                 {
                     case 1:
                         int iTempSaturationValue = _iSaturationR;

@@ -203,7 +203,7 @@ namespace Face_Photo
         private double ContrastValue = 0;
         private double GammaValue = 0;
         private DispatcherTimer downthumbnailtimer = new DispatcherTimer();
-        private int _iINtervalTime = 0;
+        private int _iIntervalTime = 0;
         WebClient webClientdownloadthumbnail;
         private bool _bIsNeedLogin;
         public string strUserName = "";
@@ -706,9 +706,9 @@ namespace Face_Photo
 
             // The counter is reset to 0 and then incremented to 1 in the same pass. This block
             // therefore runs once every four Rendering callbacks, not every fifth.
-            if (_iINtervalTime > 3)
+            if (_iIntervalTime > 3)
             {
-                _iINtervalTime = 0;
+                _iIntervalTime = 0;
                 if (AdjustGrid.Visibility == System.Windows.Visibility.Visible && (Application.Current as App).App_CustomEx.Count > 0)
                 {
                     // i takes the index from before the increment, so it runs 0, 1, ...
@@ -752,7 +752,7 @@ namespace Face_Photo
 
                 }
             }
-            _iINtervalTime++;
+            _iIntervalTime++;
         }
 
         /// <summary>
@@ -1966,7 +1966,7 @@ namespace Face_Photo
             }
             return false;
         }
-        private bool IsCheckWork(char char1)
+        private bool IsCheckLetter(char char1)
         {
             int i = Convert.ToInt32(char1);
             if (i >= 97 && i <= 122)
@@ -1996,7 +1996,7 @@ namespace Face_Photo
                {
                    tempFinalName = tempFinalName + FinalName.Substring(i,1);
                }
-               else if (IsCheckWork(chartemp))
+               else if (IsCheckLetter(chartemp))
                {
                    tempFinalName = tempFinalName + FinalName.Substring(i, 1);
                }

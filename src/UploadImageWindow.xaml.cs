@@ -130,14 +130,14 @@ namespace Face_Photo
         private void SetRandName()
         {
             _strFileName = "";
-            int MM = DateTime.Now.Millisecond; //获取当前毫秒数
-            int mm = DateTime.Now.Second;   // 获取当前的秒数
-            int ss = DateTime.Now.Minute; // 获取当前分钟数
-            int dd = DateTime.Now.Hour;  // 获取当前小时数
-            int yy = DateTime.Now.Month ; // 获取当前月
-            int hh = DateTime.Now.Year ; // 获取当前年
-            int nn = DateTime.Now.Day; // 获取当前的天
-            _strFileName = hh.ToString() + yy.ToString() + nn.ToString() + dd.ToString() + ss.ToString() + mm.ToString() + MM.ToString(); 
+            int iMillisecond = DateTime.Now.Millisecond; //获取当前毫秒数
+            int iSecond = DateTime.Now.Second;   // 获取当前的秒数
+            int iMinute = DateTime.Now.Minute; // 获取当前分钟数
+            int iHour = DateTime.Now.Hour;  // 获取当前小时数
+            int iMonth = DateTime.Now.Month ; // 获取当前月
+            int iYear = DateTime.Now.Year ; // 获取当前年
+            int iDay = DateTime.Now.Day; // 获取当前的天
+            _strFileName = iYear.ToString() + iMonth.ToString() + iDay.ToString() + iHour.ToString() + iMinute.ToString() + iSecond.ToString() + iMillisecond.ToString(); 
             FindWord(rand.Next(1, 10));
             FindWord(rand.Next(1, 10));
             FindWord(rand.Next(1, 10));
@@ -216,7 +216,7 @@ namespace Face_Photo
             bitmap.SetSource(stream);
             int iWidth = bitmap.PixelWidth;
             int iHeight = bitmap.PixelHeight;
-            double nWith = 0.0;
+            double nWidth = 0.0;
             double nHeight = 0.0;
             if (iWidth > 1000 || iHeight > 1000)
             {
@@ -225,14 +225,14 @@ namespace Face_Photo
                     if (iWidth > 2000)
                     {
                         double nValue = (double)iWidth /(double)iHeight;
-                        nWith = iWidth * 0.6;
-                        nHeight = nWith / nValue;
+                        nWidth = iWidth * 0.6;
+                        nHeight = nWidth / nValue;
                     }
                     else
                     {
                         double nValue = (double)iWidth / (double)iHeight;
-                        nWith = iWidth * 0.4;
-                        nHeight = nWith / nValue;
+                        nWidth = iWidth * 0.4;
+                        nHeight = nWidth / nValue;
                     }
                 }
                 else
@@ -241,27 +241,27 @@ namespace Face_Photo
                     {
                         double nValue = (double)iWidth /(double)iHeight ;
                         nHeight = iHeight * 0.6;
-                        nWith = nHeight * nValue;
+                        nWidth = nHeight * nValue;
                     }
                     else
                     {
                         double nValue = (double)iWidth /(double)iHeight;
                         nHeight = iHeight * 0.4;
-                        nWith = nHeight * nValue;
+                        nWidth = nHeight * nValue;
                     }
                 }
             }
-            if (nWith == 0 && nHeight == 0)
+            if (nWidth == 0 && nHeight == 0)
             {
-                nWith = iWidth;
+                nWidth = iWidth;
                 nHeight = iHeight;
             }
             Image myImage = new Image();
             myImage.Stretch = System.Windows.Media.Stretch.Fill;
-            myImage.Width = Convert.ToInt32(nWith);
+            myImage.Width = Convert.ToInt32(nWidth);
             myImage.Height =  Convert.ToInt32(nHeight);
             myImage.Source = bitmap;
-            WriteableBitmap wbmp = new WriteableBitmap(Convert.ToInt32(nWith),Convert.ToInt32(nHeight));
+            WriteableBitmap wbmp = new WriteableBitmap(Convert.ToInt32(nWidth),Convert.ToInt32(nHeight));
             wbmp.Render(myImage, null);
             wbmp.Invalidate();
             JpegEncoder encoder = new JpegEncoder();
