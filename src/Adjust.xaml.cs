@@ -413,10 +413,9 @@ namespace Face_Photo
                         A >>= 8;
                         A >>= 8;
                         A >>= 8;
-                        int x = A;
-                        // x is 0..9 only for alpha below 10. Alpha of 128 and above reads negative
+                        // A is 0..9 only for alpha below 10. Alpha of 128 and above reads negative
                         // after the shifts and is skipped.
-                        if (x == 0 || (x > 0 && x < 10))
+                        if (A == 0 || (A > 0 && A < 10))
                         {
                             _wbitmapFinal.Pixels[pixelNum] = wbfg.Pixels[(i-iTop) * Width + (j-iLeft)];
                         }
@@ -557,15 +556,15 @@ namespace Face_Photo
                 // degrees. The offset uses integer division, so it moves in whole degrees.
                 if (_iSaturationR == R)
                 {
-                    iHue = Convert.ToInt32((G - B) * 60 / iGapValue);
+                    iHue = (G - B) * 60 / iGapValue;
                 }
                 else if (_iSaturationR == G)
                 {
-                    iHue = Convert.ToInt32((B - R) * 60 / iGapValue + 120);
+                    iHue = (B - R) * 60 / iGapValue + 120;
                 }
                 else
                 {
-                    iHue = Convert.ToInt32((R - G) * 60 / iGapValue + 240);
+                    iHue = (R - G) * 60 / iGapValue + 240;
                 }
 
                 iHue = iHue + Convert.ToInt32(_iHueValue);
@@ -584,7 +583,7 @@ namespace Face_Photo
                 // from_Lowbytes is the position inside the 60-degree sector, and odd sectors count
                 // it down. It is then scaled from 0..60 to 0..255 with rounding, so 30 becomes
                 // 128.
-                int	from_Lowbytes = Convert.ToInt32(iHue) % 60;
+                int	from_Lowbytes = iHue % 60;
                 if ((iSector & 0x0001) > 0)
                 {
                     from_Lowbytes = 60 - from_Lowbytes;
@@ -598,7 +597,7 @@ namespace Face_Photo
                 double iLightOffset = fMiddleValue - 128.0;
                 if (iLightOffset > 0)
                 {
-                    _iSaturationG += Convert.ToInt32(((255 - _iSaturationG) * iLightOffset + 0x40) / 0x80);;
+                    _iSaturationG += Convert.ToInt32(((255 - _iSaturationG) * iLightOffset + 0x40) / 0x80);
                 }
                 else if (iLightOffset < 0)
                 {
@@ -655,8 +654,7 @@ namespace Face_Photo
                 _iSaturationB = B;
             }
 
-            double iGapValue2= 0;
-            iGapValue2 = _iSaturationValue;
+            double iGapValue2 = _iSaturationValue;
             if (iGapValue2 > 0)
             {
                 iGapValue2 = iGapValue2 + fLightness>= 255.0 ? fLightness: 255.0 - iGapValue2;
@@ -1016,14 +1014,13 @@ namespace Face_Photo
                     //得到Bitmap各个点的像素值
                     int pixelNum = i * width + j;
                     int A = bitmaptemp.Pixels[pixelNum];
-                    // The arithmetic shifts leave alpha of 128 and above negative, so x is 0 only
+                    // The arithmetic shifts leave alpha of 128 and above negative, so A is 0 only
                     // for a fully transparent pixel.
                     A >>= 8;
                     A >>= 8;
                     A >>= 8;
-                    int x = A;
 
-                    if (x == 0)
+                    if (A == 0)
                     {
                         PixelAlphaValueList.Add(pixelNum);
                     }

@@ -65,12 +65,10 @@ namespace Face_Photo
 
         public WriteableBitmap getRedEffect(WriteableBitmap wbitmap, double value)
         {
-            Image imagesource = new Image();
-            imagesource.Source = wbitmap;
-            WriteableBitmap btemp = new WriteableBitmap(((BitmapSource)wbitmap).PixelWidth, ((BitmapSource)wbitmap).PixelHeight);
+            WriteableBitmap btemp = new WriteableBitmap(wbitmap.PixelWidth, wbitmap.PixelHeight);
 
-            int iW1 = ((BitmapSource)wbitmap).PixelWidth;
-            int iH1 = ((BitmapSource)wbitmap).PixelHeight;
+            int iW1 = wbitmap.PixelWidth;
+            int iH1 = wbitmap.PixelHeight;
             int iR1, iG1, iB1, iA1, c;
 
             for (int ih = 0; ih < iH1; ih++)
@@ -98,12 +96,10 @@ namespace Face_Photo
 
         public WriteableBitmap getBlueEffect(WriteableBitmap wbitmap, double value)
         {
-            Image imagesource = new Image();
-            imagesource.Source = wbitmap;
-            WriteableBitmap btemp = new WriteableBitmap(((BitmapSource)wbitmap).PixelWidth, ((BitmapSource)wbitmap).PixelHeight);
+            WriteableBitmap btemp = new WriteableBitmap(wbitmap.PixelWidth, wbitmap.PixelHeight);
 
-            int iW1 = ((BitmapSource)wbitmap).PixelWidth;
-            int iH1 = ((BitmapSource)wbitmap).PixelHeight;
+            int iW1 = wbitmap.PixelWidth;
+            int iH1 = wbitmap.PixelHeight;
             int iR1, iG1, iA1, c;
 
             for (int ih = 0; ih < iH1; ih++)
@@ -131,12 +127,10 @@ namespace Face_Photo
 
         public WriteableBitmap getGreenEffect(WriteableBitmap wbitmap, double value)
         {
-            Image imagesource = new Image();
-            imagesource.Source = wbitmap;
-            WriteableBitmap btemp = new WriteableBitmap(((BitmapSource)wbitmap).PixelWidth, ((BitmapSource)wbitmap).PixelHeight);
+            WriteableBitmap btemp = new WriteableBitmap(wbitmap.PixelWidth, wbitmap.PixelHeight);
 
-            int iW1 = ((BitmapSource)wbitmap).PixelWidth;
-            int iH1 = ((BitmapSource)wbitmap).PixelHeight;
+            int iW1 = wbitmap.PixelWidth;
+            int iH1 = wbitmap.PixelHeight;
             int iR1, iB1, iA1, c;
 
             for (int ih = 0; ih < iH1; ih++)

@@ -38,9 +38,7 @@ namespace Face_Photo
         
         public void Connect(string strUserName, string strUserPassword)
         {
-            string username = strUserName;
-            string password = strUserPassword;
-            string parms = string.Format("?username={0}&password={1}", Uri.EscapeDataString(username ?? ""), Uri.EscapeDataString(password ?? ""));
+            string parms = string.Format("?username={0}&password={1}", Uri.EscapeDataString(strUserName ?? ""), Uri.EscapeDataString(strUserPassword ?? ""));
             String strUrl = "http://www.gallery-host.example/social-galleries/index.php/login2/" + parms;
             WebClient webClient = new WebClient();
             
@@ -79,7 +77,6 @@ namespace Face_Photo
         private void WriterUserInfo()
         {
             string strUserName = txtUser.Text;
-            string strUserPassword = txtPass.Password;
             using (IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 using (IsolatedStorageFileStream filestream =

@@ -1866,7 +1866,7 @@ namespace Face_Photo
             WriteableBitmap bmap2 = new WriteableBitmap(iwidth, iheight);
 
             Image image3 = new Image();
-            image3.Source = ClipImage2.Source as WriteableBitmap;
+            image3.Source = ClipImage2.Source;
             image3.Width = iwidth;
             image3.Height = iheight;
 
@@ -1885,10 +1885,9 @@ namespace Face_Photo
                     A = A >> 8;
                     A = A >> 8;
                     A = A >> 8;
-                    int iA = A;
                     if (i == 0)
                     {
-                        if (iA == 0)
+                        if (A == 0)
                         {
                             bIsVisible = true;
                         }
@@ -1905,7 +1904,7 @@ namespace Face_Photo
                     }
                     if (i == iwidth - 1)//最后一个像素
                     { 
-                        if (iA != 0)
+                        if (A != 0)
                         {
                             list.Add(position - 2);
                             list.Add(position - 1);
@@ -1915,7 +1914,7 @@ namespace Face_Photo
                     }
                     else
                     { 
-                        if (iA == 0)
+                        if (A == 0)
                         {
                             if (!bIsVisible)
                             {
@@ -2072,7 +2071,6 @@ namespace Face_Photo
         {
             // No recomposition happens while a thumbnail or GIF download is in progress.
             if (!_bIsStopDownloadThumbnail) return;
-            _wbClipBitmapNew = null;
             _wbClipBitmapNew = getClipBitmap();
             WriteableBitmap wbitmaptemp = _wbClipBitmapNew;
             if (_iEffectIndex == -1)
@@ -2414,8 +2412,7 @@ namespace Face_Photo
             A = A >> 8;
             A = A >> 8;
             A = A >> 8;
-            int iA = A;
-            if (iA == 0)//如果imagepoint的坐标位置点的alpha值为0表示是边缘
+            if (A == 0)//如果imagepoint的坐标位置点的alpha值为0表示是边缘
             {
                 return true;
             }
@@ -3001,15 +2998,15 @@ namespace Face_Photo
                         int value2 = 5 - i % 6;
                         if (i < 6)
                         {
-                            ImageRectangle.Margin = new Thickness((double)(-((value2 + 1) * 128+value2*30)), 25.0, 0.0, 0.0);
+                            ImageRectangle.Margin = new Thickness(-((value2 + 1) * 128+value2*30), 25.0, 0.0, 0.0);
                         }
                         else if (i >= 6 && i < 12)
                         {
-                            ImageRectangle.Margin = new Thickness((double)(-((value2 + 1) * 128+value2*30)), 173.0, 0.0, 0.0);
+                            ImageRectangle.Margin = new Thickness(-((value2 + 1) * 128+value2*30), 173.0, 0.0, 0.0);
                         }
                         else if (i >= 12 && i < 18)
                         {
-                            ImageRectangle.Margin = new Thickness((double)(-((value2 + 1) * 128+value2*30)), 321.0, 0.0, 0.0);
+                            ImageRectangle.Margin = new Thickness(-((value2 + 1) * 128+value2*30), 321.0, 0.0, 0.0);
                         }
                         break;
                     }
@@ -3175,15 +3172,14 @@ namespace Face_Photo
                     (Application.Current as App).App_BitmapIndex = 0;
                     // Output size defaults to the first frame's size; the save dialog may replace
                     // it with a custom size.
-                    OutputWidth = ((int)(e.gifFrameList[0].PixelWidth * 1.0));
-                    OutputHeight = ((int)(e.gifFrameList[0].PixelHeight * 1.0));
+                    OutputWidth = e.gifFrameList[0].PixelWidth;
+                    OutputHeight = e.gifFrameList[0].PixelHeight;
                     ReadComplete(e.gifFrameList[0]);
                     // The preview cache belongs to the previous GIF. The Rendering loop rebuilds
                     // it from this GIF's frames.
                     prevBitmaplist.Clear();
                     _readGifThread.Dispose();
-                    WriteableBitmap bmaptemp = null;
-                    bmaptemp = GenerateLogoBitmap();//添加LOGO
+                    WriteableBitmap bmaptemp = GenerateLogoBitmap();//添加LOGO
                     if (bmaptemp != null)
                     {
                         logoimage1.Source = bmaptemp;
@@ -3245,8 +3241,7 @@ namespace Face_Photo
                          A = A >> 8;
                          A = A >> 8;
                          A = A >> 8;
-                         int iA = A;
-                        if (iA != 0)
+                        if (A != 0)
                         {
                             prevBitmaplist[iIndex].currentBitmap.Pixels[position] = unchecked((int)0xff828282);
                         }
@@ -3322,8 +3317,7 @@ namespace Face_Photo
                         A = A >> 8;
                         A = A >> 8;
                         A = A >> 8;
-                        int iA = A;
-                        if (iA != 0)
+                        if (A != 0)
                         {
                             bitmapOriginal.Pixels[position] = unchecked((int)0xff828282);
                         }
@@ -3673,9 +3667,7 @@ namespace Face_Photo
         {
             if (!_bIsUse) return;
             if (ClipImage2.Source == null) { return; }
-             WriteableBitmap finalClipBitmap=null;
-
-             finalClipBitmap = getFinalClipBitmap();
+             WriteableBitmap finalClipBitmap = getFinalClipBitmap();
             if(!_bIsMergerFinal ){
                 MergerBitmap();
                 TooltipStackPanel.Visibility = System.Windows.Visibility.Collapsed;
@@ -3783,13 +3775,13 @@ namespace Face_Photo
         /// </summary>
         private WriteableBitmap getFinalClipBitmap()
         {
-            int iLeft = 0;
-            int iTop = 0;
+            int iWidth = 0;
+            int iHeight = 0;
             WriteableBitmap finalClipBitmap = null;
               _bIsMergerFinalBitmap = true;
-                iLeft = Convert.ToInt32(_rectScan.Width );
-                iTop = Convert.ToInt32(_rectScan.Height );
-                finalClipBitmap = new WriteableBitmap(iLeft, iTop);
+                iWidth = Convert.ToInt32(_rectScan.Width );
+                iHeight = Convert.ToInt32(_rectScan.Height );
+                finalClipBitmap = new WriteableBitmap(iWidth, iHeight);
 
 
                 Point offsetvalue=getOffsetValue();

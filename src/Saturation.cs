@@ -66,15 +66,15 @@ namespace Face_Photo
                 int iHue;
                 if (_iSaturationR == R)
                 {
-                    iHue = Convert.ToInt32((G - B) * 60 / iGapValue);
+                    iHue = (G - B) * 60 / iGapValue;
                 }
                 else if (_iSaturationR == G)
                 {
-                    iHue = Convert.ToInt32((B - R) * 60 / iGapValue + 120);
+                    iHue = (B - R) * 60 / iGapValue + 120;
                 }
                 else
                 {
-                    iHue = Convert.ToInt32((R - G) * 60 / iGapValue + 240);
+                    iHue = (R - G) * 60 / iGapValue + 240;
                 }
                 iHue = iHue + Convert.ToInt32(_iHueValue);
                 if (iHue < 0)
